@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+
+namespace ProjectB
+{
+    /// <summary>
+    /// The game: owns the content managers and the systems every scene reaches through it.
+    /// </summary>
+    public class GameManager : Game
+    {
+        /// <summary>
+        /// The asset set loaded at start; it lists every asset the game uses.
+        /// </summary>
+        public const string MainAssetSet = "ast_main";
+
+        public GameManager()
+        {
+            GraphicsDeviceManager = new GraphicsDeviceManager(this);
+            GraphicsDeviceManager.PreferredBackBufferWidth = 1280;
+            GraphicsDeviceManager.PreferredBackBufferHeight = 720;
+            Content.RootDirectory = "Content";
+            IsMouseVisible = true;
+        }
+
+        protected override void LoadContent()
+        {
+            Strings = new StringManager();
+            Buffers = new BufferFactory(this);
+            Models = new ModelManager(Content);
+            Textures = new TextureManager(Content);
+            Shaders = new ShaderManager(Content);
+            Fonts = new FontManager(Content);
+            Materials = new MaterialManager(Content);
+            Props = new PropManager(Content, Strings);
+            Particles = new ParticleManager(Content);
+            Assets = new AssetManager(this, Content);
+            Assets.Load(MainAssetSet);
+
+            Controller = new Controller();
+            Renderer = new Renderer(this);
+            GameSaves = new GameSaveManager(this);
+            Scenarios = new ScenarioManager(this);
+        }
+
+        protected override void Update(GameTime gameTime)
+        {
+            m_runTime.Update(gameTime, MaxFrameTime);
+            Controller.Update(m_runTime);
+            Scenarios.Update(m_runTime);
+            Assets.Update(Path.Combine(AppContext.BaseDirectory, Content.RootDirectory), m_runTime, 1.0f);
+            base.Update(gameTime);
+        }
+
+        protected override void Draw(GameTime gameTime)
+        {
+            GraphicsDevice.Clear(Color.Black);
+            Scenarios.Draw(m_runTime);
+            base.Draw(gameTime);
+        }
+
+        /// <summary>
+        /// Shows a load screen with the status while the returned lock is held.
+        /// </summary>
+        public LightSpinLock QueueLoadScreenEvent(GameSettings.GameStatus status)
+        {
+            LightSpinLock eventLock = new LightSpinLock();
+            eventLock.Enter();
+            return eventLock;
+        }
+
+        /// <summary>
+        /// The longest frame a scene is stepped by, in seconds.
+        /// </summary>
+        private const float MaxFrameTime = 0.1f;
+
+        public GraphicsDeviceManager GraphicsDeviceManager;
+        public AssetManager Assets;
+        public ModelManager Models;
+        public TextureManager Textures;
+        public ShaderManager Shaders;
+        public FontManager Fonts;
+        public PropManager Props;
+        public MaterialManager Materials;
+        public ParticleManager Particles;
+        public StringManager Strings;
+        public SoundManager Sounds;
+        public BufferFactory Buffers;
+        public Controller Controller;
+        public Renderer Renderer;
+        public ScenarioManager Scenarios;
+        public GameSaveManager GameSaves;
+
+        private RunTime m_runTime;
+    }
+}
