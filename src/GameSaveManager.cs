@@ -11,6 +11,11 @@ namespace ProjectB
 
         public bool DeviceOK() { return false; }
 
+        /// <summary>
+        /// Reads the saved world into the World and rebuilds it; false when there is no save.
+        /// </summary>
+        public bool LoadWorld(World world) { return false; }
+
         private GameManager m_game;
     }
 }

@@ -208,17 +208,17 @@ namespace ProjectB
                     // The source array is assigned before queuing so that the worker reads the
                     // current terrain data.
                     chunk.HeightData = terrain.Heights;
-                    ThreadPool.QueueUserWorkItem(chunk.SetMeshPositions);
+                    chunk.SetMeshPositions(null); // on the game thread: SetData waits for it under OpenGL
 
                     //update normals
                     m_events.NextEventWait(out chunk.NormalUpdateEvent);
                     chunk.NormalData = terrain.Normals;
-                    ThreadPool.QueueUserWorkItem(chunk.SetMeshNormals);
+                    chunk.SetMeshNormals(null);
 
                     //update colors
                     m_events.NextEventWait(out chunk.ColorUpdateEvent);
                     chunk.ColorData = terrain.Colors;
-                    ThreadPool.QueueUserWorkItem(chunk.SetMeshColors);
+                    chunk.SetMeshColors(null);
                 }
             }
 
@@ -267,7 +267,7 @@ namespace ProjectB
                 get { return m_meshEnt; }
             }
             /// <summary>
-            /// Runs on a thread-pool thread. It fills the 33 x 33 local grid of positions (local x,
+            /// Runs on the game thread, since SetData waits for it. It fills the 33 x 33 local grid of positions (local x,
             /// local y, height) and derives the vertical bound from the heights it sees.
             /// </summary>
             public void SetMeshPositions(Object obj)
