@@ -17,6 +17,11 @@ namespace ProjectB
 
         public GameManager()
         {
+            // As an XNA game does, patch the Reach caps before the device exists; ReachHack loads
+            // the graphics assembly by a relative path, found beside the game.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            ReachHack.FixXNACaps();
+
             GraphicsDeviceManager = new GraphicsDeviceManager(this);
             GraphicsDeviceManager.PreferredBackBufferWidth = 1280;
             GraphicsDeviceManager.PreferredBackBufferHeight = 720;
