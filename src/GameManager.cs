@@ -40,6 +40,7 @@ namespace ProjectB
             Materials = new MaterialManager(Content);
             Props = new PropManager(Content, Strings);
             Particles = new ParticleManager(Content);
+            Sounds = new SoundManager(this);
             Assets = new AssetManager(this, Content);
             Assets.Load(MainAssetSet);
 
@@ -54,6 +55,7 @@ namespace ProjectB
             m_runTime.Update(gameTime, MaxFrameTime);
             Controller.Update(m_runTime);
             Scenarios.Update(m_runTime);
+            Sounds.AudioEngine.Update();
             Assets.Update(Path.Combine(AppContext.BaseDirectory, Content.RootDirectory), m_runTime, 1.0f);
             base.Update(gameTime);
         }
