@@ -17,6 +17,11 @@ namespace ProjectB
 
         public GameManager()
         {
+            // As an XNA game does, patch the Reach caps before the device exists; ReachHack loads
+            // the graphics assembly by a relative path, found beside the game.
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            ReachHack.FixXNACaps();
+
             GraphicsDeviceManager = new GraphicsDeviceManager(this);
             GraphicsDeviceManager.PreferredBackBufferWidth = 1280;
             GraphicsDeviceManager.PreferredBackBufferHeight = 720;
@@ -35,6 +40,7 @@ namespace ProjectB
             Materials = new MaterialManager(Content);
             Props = new PropManager(Content, Strings);
             Particles = new ParticleManager(Content);
+            Sounds = new SoundManager(this);
             Assets = new AssetManager(this, Content);
             Assets.Load(MainAssetSet);
 
@@ -49,6 +55,7 @@ namespace ProjectB
             m_runTime.Update(gameTime, MaxFrameTime);
             Controller.Update(m_runTime);
             Scenarios.Update(m_runTime);
+            Sounds.AudioEngine.Update();
             Assets.Update(Path.Combine(AppContext.BaseDirectory, Content.RootDirectory), m_runTime, 1.0f);
             base.Update(gameTime);
         }
