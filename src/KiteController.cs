@@ -26,19 +26,10 @@ namespace ProjectB
 
         private float m_mooringWindSine;
 
-        /// <summary>
-        /// Seconds the kite has shown its bored face without a break; at SleepTime it falls
-        /// asleep and the "sleeping" dialog is queued.
-        /// </summary>
-        private float m_boredTime;
-        private const float SleepTime = 30.0f;
-        private static readonly Handle<string> SleepingDialog = new Handle<string>("sleeping");
-
         public KiteController()
         {
             Flapping = false;
             m_mooringWindSine = 0.0f;
-            m_boredTime = 0.0f;
         }
 
         public void Update(GameManager game,
@@ -134,25 +125,6 @@ namespace ProjectB
                 {
                     kite.Entity.Prop = Kite.KiteSurprised;
                 }
-            }
-
-            // A kite bored for SleepTime falls asleep; its dialog's last line stays up until the
-            // kite wakes, so waking clears it.
-            if (kite.Entity.Prop.Equals(Kite.KiteBored))
-            {
-                if (m_boredTime < SleepTime && m_boredTime + runTime.FrameTime >= SleepTime)
-                {
-                    game.Scenarios.World.Cinematics.AddSubtitle(SleepingDialog, true);
-                }
-                m_boredTime += runTime.FrameTime;
-            }
-            else
-            {
-                if (m_boredTime >= SleepTime)
-                {
-                    game.Scenarios.World.Cinematics.Reset();
-                }
-                m_boredTime = 0.0f;
             }
         }
 
