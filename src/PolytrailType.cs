@@ -113,8 +113,8 @@ namespace ProjectB
             //create a quaternion from unit z and the direction
             var vD = data.Direction;
             vD.Normalize();
-            // A rotation that turns the normalized data direction onto +Z. A zero direction cannot
-            // be normalized and yields an undefined rotation.
+            // A rotation that turns local +Y onto the normalized data direction. A zero direction
+            // cannot be normalized and yields an undefined rotation.
             Direction = MathUtil.CreateRotation(ref vD, Vector3.UnitZ);
             // Degrees to radians: 45 becomes about 0.785.
             AngleRandom = data.AngleRandom * 0.017453292f;
@@ -160,6 +160,8 @@ namespace ProjectB
         public float[] LifeTimes;
         // Opacities: the opacity for each individual particle.
         public float[] Opacities;
+        // Colors: the color each particle was released with; its alpha is multiplied by the opacity.
+        public Vector4[] Colors;
 
         public PolytrailGroup(int count)
             {
@@ -170,6 +172,7 @@ namespace ProjectB
             LifeLeft = new float[count];
             LifeTimes = new float[count];
             Opacities = new float[count];
+            Colors = new Vector4[count];
             }
         }
     }
