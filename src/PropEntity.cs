@@ -14,7 +14,8 @@ namespace ProjectB
             m_game = game;
             Spatial = new Spatial();
             Tint = Vector4.One;
-            Prop = prop;
+            m_prop = prop;
+            FitBound();
         }
 
         public Handle<Prop> Prop
@@ -22,22 +23,20 @@ namespace ProjectB
             get { return m_prop; }
             set
             {
-                if (m_boundSet && m_prop.Equals(value))
+                if (!m_prop.Equals(value))
                 {
-                    return;
+                    m_prop = value;
+                    FitBound();
                 }
-                m_prop = value;
-                FitBound();
             }
         }
 
         /// <summary>
-        /// A cylinder around the model's bounding spheres: radius and height of their union, offset
-        /// to their centre's foot.
+        /// A cylinder around the union of the model's bounding spheres, centred on it (the way
+        /// TerrainGeometry sets its chunks' bounds), so GetSphere gives back that sphere.
         /// </summary>
         private void FitBound()
         {
-            m_boundSet = true;
             Prop prop = m_game.Props.Get(m_prop);
             Model model = prop != null ? m_game.Models.Get(prop.Model) : null;
             if (model == null || model.Meshes.Count == 0)
@@ -50,8 +49,7 @@ namespace ProjectB
             {
                 sphere = BoundingSphere.CreateMerged(sphere, model.Meshes[i].BoundingSphere);
             }
-            Vector3 foot = sphere.Center - new Vector3(0.0f, 0.0f, sphere.Radius);
-            Bound = new BoundingCylinder(foot, sphere.Radius * 2.0f, sphere.Radius);
+            Bound = new BoundingCylinder(sphere.Center, sphere.Radius, sphere.Radius);
         }
 
         public Spatial Spatial;
@@ -65,6 +63,5 @@ namespace ProjectB
 
         private GameManager m_game;
         private Handle<Prop> m_prop;
-        private bool m_boundSet;
     }
 }
