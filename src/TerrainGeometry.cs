@@ -168,8 +168,8 @@ namespace ProjectB
 
         /// <summary>
         /// The sample range is turned into whole chunks of 32 samples. For example, minI = 40 and
-        /// maxI = 72 select chunk columns 1 through 2. This method blocks until every queued chunk
-        /// has finished.
+        /// maxI = 72 select chunk columns 1 through 2. Every chunk's
+        /// update is done when it returns.
         /// </summary>
         public void Update(Terrain terrain, int minI, int maxI, int minJ, int maxJ)
         {
@@ -201,12 +201,11 @@ namespace ProjectB
                     int maxj = minj + CHUNKVERTWIDTH;
 
                     chunk.SetUpdateBounds(mini, minj, maxi, maxj, 321);
-                    // A wait event must be taken from the pool before the work item is queued. The
-                    // worker signals this event when it finishes, and m_events.Wait() below waits
-                    // on those signals.
+                    // A wait event is taken from the pool before each part runs; the part signals it
+                    // when it finishes, and m_events.Wait() below waits on those signals.
                     m_events.NextEventWait(out chunk.PositionUpdateEvent);
-                    // The source array is assigned before queuing so that the worker reads the
-                    // current terrain data.
+                    // The source array is assigned first so that the part reads the current terrain
+                    // data.
                     chunk.HeightData = terrain.Heights;
                     chunk.SetMeshPositions(null); // on the game thread: SetData waits for it under OpenGL
 
