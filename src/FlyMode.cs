@@ -256,8 +256,6 @@ namespace ProjectB
 
             // Update cinematic
             m_world.Cinematics.Update(baseRunTime);
-            // TimePlayed is increased a second time here with the same unscaled frame time.
-            m_world.MetricData.TimePlayed += baseRunTime.FrameTime;
 
             // Update kite
             KiteController.Update(Game, m_world.Kite, baseRunTime);
