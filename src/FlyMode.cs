@@ -887,7 +887,7 @@ namespace ProjectB
             m_mapMoveAccel.Y = MathUtil.Clamp(m_mapMoveAccel.Y + leftAccelY, 10f, 250f * dirY);
 
             Vector2 deltaR = Game.Controller.AnalogDeltaR;
-            // Free look uses stick deltas. A full swing turns by π radians.
+            // Free look uses stick deltas (stick times frame time): full stick turns π radians a second.
             m_panAngle += deltaR.X * MathHelper.Pi;
             float tiltAngle = m_tiltAngle;
             float zoamMoveMod = 0f;

@@ -988,8 +988,8 @@ namespace ProjectB
                 // full trigger gives 16.
                 float floatstrength = Game.Controller.TriggerR * Game.Controller.TriggerR * pr;
 
-                // Cap scales with how fast the trigger is moving and how far it is pressed, so a
-                // held still trigger gives 0.
+                // Cap scales with the trigger's delta (its press times the frame time) and how far
+                // it is pressed.
                 float floatMaxStrength = Game.Controller.TriggerDeltaR * 4.0f;
                 floatMaxStrength *= Game.Controller.TriggerR;
 
