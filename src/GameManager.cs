@@ -57,6 +57,7 @@ namespace ProjectB
         {
             GraphicsDevice.Clear(Color.Black);
             Scenarios.Draw(m_runTime);
+            m_loadScreen.Draw(Renderer);
             base.Draw(gameTime);
         }
 
@@ -65,9 +66,7 @@ namespace ProjectB
         /// </summary>
         public LightSpinLock QueueLoadScreenEvent(GameSettings.GameStatus status)
         {
-            LightSpinLock eventLock = new LightSpinLock();
-            eventLock.Enter();
-            return eventLock;
+            return m_loadScreen.Queue(status);
         }
 
         /// <summary>
@@ -93,5 +92,6 @@ namespace ProjectB
         public GameSaveManager GameSaves;
 
         private RunTime m_runTime;
+        private LoadScreen m_loadScreen = new LoadScreen();
     }
 }

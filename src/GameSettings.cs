@@ -9,8 +9,7 @@ namespace ProjectB
         /// </summary>
         public enum GameStatus
         {
-            WritingSave,
-            ReadingSave
+            WritingSave
         }
     }
 
