@@ -351,6 +351,8 @@ namespace ProjectB
             {
                 LightSpinLock eventLock = Game.QueueLoadScreenEvent(GameSettings.GameStatus.WritingSave);
                 
+                // Exports the live world first, so the save holds this session's edits.
+                Game.Scenarios.World.SaveWorldToData();
                 bool background = false;
                 // Passes false for background, so the save is run in the foreground behind the
                 // load-screen event.
