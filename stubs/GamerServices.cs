@@ -1,5 +1,6 @@
-// Stand-in for XNA's Microsoft.Xna.Framework.GamerServices (sign-in services), which MonoGame does
-// not have. Nothing in the game calls a member of it; only its using lines need the namespace.
+// Stand-in for XNA's Microsoft.Xna.Framework.GamerServices (gamer profiles, sign-in and the Guide),
+// which MonoGame does not have. Nothing in the game calls a member of it: StringManager.cs,
+// WorldBuilder.cs and TerrainGeometry.cs only have its using line, so the namespace is empty.
 namespace Microsoft.Xna.Framework.GamerServices
 {
 }
