@@ -64,6 +64,7 @@ namespace ProjectB
         {
             GraphicsDevice.Clear(Color.Black);
             Scenarios.Draw(m_runTime);
+            m_loadScreen.Draw(Renderer);
             base.Draw(gameTime);
         }
 
@@ -72,9 +73,7 @@ namespace ProjectB
         /// </summary>
         public LightSpinLock QueueLoadScreenEvent(GameSettings.GameStatus status)
         {
-            LightSpinLock eventLock = new LightSpinLock();
-            eventLock.Enter();
-            return eventLock;
+            return m_loadScreen.Queue(status);
         }
 
         /// <summary>
@@ -100,5 +99,6 @@ namespace ProjectB
         public GameSaveManager GameSaves;
 
         private RunTime m_runTime;
+        private LoadScreen m_loadScreen = new LoadScreen();
     }
 }
