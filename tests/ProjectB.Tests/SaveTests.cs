@@ -67,7 +67,7 @@ namespace ProjectB.Tests
             data.PropWorldData.Intensities = new float[] { 0.25f, 1.0f };
             data.MetricData.TimePlayed = 123.5f;
             data.MetricData.FlyMeters = 4567.0f;
-            data.MetricData.TriggerDates = new long[] { new DateTime(2024, 5, 1).Ticks, 0, 42 };
+            data.MetricData.TriggerDates = new long[] { new DateTime(2024, 5, 1).Ticks, 0, 42, 0 };
             data.KiteData = new KiteData(new Vector3(10, 20, 30));
             data.KiteData.Velocity = new Vector3(1, 0, 0);
             data.KiteData.Mood = (int)Kite.Moods.Tired;
