@@ -61,7 +61,7 @@ namespace ProjectB
 
             Vector4 color0 = new Vector4() { X=0, Y=0, Z=0, W=blur };
             Vector4 color1 = new Vector4() { X = 0, Y = 0, Z = 0, W = 0.9f };
-            terrain.LockAndColor(pos.X, pos.Y, radius, 1, 0, ref color0, ref color1);
+            terrain.LockAndColor(pos.X, pos.Y, radius, 1, 1, ref color0, ref color1);
             terrainGeo.Update(terrain, pos);
         }
 
@@ -70,7 +70,7 @@ namespace ProjectB
         {
             Vector3 pos = propEntity.Spatial.Position;
             float radius = propEntity.Bound.Radius;
-            // Passes -1 where PropLockAndColor passes 0, to undo the lock for this prop, then
+            // Passes -1 where PropLockAndColor passes 1, to undo the lock for this prop, then
             // refreshes the geometry only around its position.
             terrain.SetLocks(pos.X, pos.Y, radius, 1, -1);
             terrainGeo.Update(terrain, pos);
@@ -89,8 +89,8 @@ namespace ProjectB
 
                 Vector4 color0 = new Vector4() { X = 0, Y = 0, Z = 0, W = blur };
                 Vector4 color1 = new Vector4() { X = 0, Y = 0, Z = 0, W = 0.9f };
-                // Unlike PropLockAndColor, this passes 1 and leaves the geometry update to the
-                // caller, so a batch of props triggers a single rebuild.
+                // Unlike PropLockAndColor, this leaves the geometry update to the caller, so a
+                // batch of props triggers a single rebuild.
                 terrain.LockAndColor(pos.X, pos.Y, radius, 1, 1, ref color0, ref color1);
             }
         }
