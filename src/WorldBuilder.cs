@@ -844,8 +844,12 @@ namespace ProjectB
             {
                 Game.Controller.VibrateButtonUse();
 
-
-                m_propBuilder.UndoPropPlacement();
+                // the undone prop's terrain lock is released as a delete releases it
+                PropEntity undone = m_propBuilder.UndoPropPlacement();
+                if (undone != null)
+                {
+                    TerrainWorldUtility.PropDeleteUnlock(m_world.Terrain, m_world.TerrainGeometry, undone);
+                }
             }
             
             m_uiOverlay.UpdateFillBar( m_propBuilder.FillPercent() );
