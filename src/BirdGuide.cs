@@ -156,13 +156,13 @@ namespace ProjectB
                 bool sit = false;
                 if (groundHeight < 0.5f)
                 {
-                    newPosition.Z = terrainHeight;
                     // The bird sits only when nearly vertical after the bend, with dir.Z squared
                     // above 0.9. The two cross products then make the heading at right angles to
                     // the ground normal.
                     if ((dir.Z*dir.Z) > 0.9f)
                     {
                         sit = true;
+                        newPosition.Z = terrainHeight;
 
                         up = terrainNormal;
                         dir = Vector3.Cross(up, dir);

@@ -95,6 +95,7 @@ namespace ProjectB
 
         private ScreenText m_textFlyData;
         private bool m_textFlyDataOn;
+        private bool m_tildeHeld;
 
         private ScreenSprite m_vignette;
         private float m_vignetteScale;
@@ -256,8 +257,6 @@ namespace ProjectB
 
             // Update cinematic
             m_world.Cinematics.Update(baseRunTime);
-            // TimePlayed is increased a second time here with the same unscaled frame time.
-            m_world.MetricData.TimePlayed += baseRunTime.FrameTime;
 
             // Update kite
             KiteController.Update(Game, m_world.Kite, baseRunTime);
@@ -420,12 +419,12 @@ namespace ProjectB
             m_world.ParticleGeo.Update(runTime, m_camera, m_world.Particles);
             
             KeyboardState keyState = Game.Controller.KeyState;
-            // IsKeyDown is true on every frame the key is held, so the display flips once per
-            // frame while tilde is pressed.
-            if (keyState.IsKeyDown(Keys.OemTilde))
+            // Flips the display when tilde goes down, not on every frame it is held.
+            if (keyState.IsKeyDown(Keys.OemTilde) && !m_tildeHeld)
             {
                 m_textFlyDataOn = !m_textFlyDataOn;
             }
+            m_tildeHeld = keyState.IsKeyDown(Keys.OemTilde);
 
             if (m_textFlyDataOn)
             {
