@@ -82,7 +82,7 @@ namespace ProjectB
             TriggerDeltaR = TriggerR * dt;
 
             Vector2 mouseMove = new Vector2(mouse.X - m_mouse.X, m_mouse.Y - mouse.Y);
-            if (dt > 0.0f)
+            if (dt > 0.0f && m_mouseSeen)
             {
                 mouseMove /= MouseSpeed * dt;
             }
@@ -115,6 +115,7 @@ namespace ProjectB
             m_down[(int)Button.MouseScrollUp] = mouse.ScrollWheelValue > m_mouse.ScrollWheelValue;
             m_down[(int)Button.MouseScrollDown] = mouse.ScrollWheelValue < m_mouse.ScrollWheelValue;
             m_mouse = mouse;
+            m_mouseSeen = true;
 
             for (int i = 0; i < (int)Button.LAST; ++i)
             {
@@ -265,6 +266,8 @@ namespace ProjectB
         private float[] m_sinceUse;
         private bool[] m_usedSincePush;
         private MouseState m_mouse;
+        // No movement is measured until a first MouseState has been seen.
+        private bool m_mouseSeen;
         private bool m_padConnected;
         private float m_vibrateTime;
     }

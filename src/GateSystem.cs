@@ -170,9 +170,12 @@ namespace ProjectB
             }
         }
 
+        /// <summary>
+        /// The bound's offset is the middle of the prop (its sphere's centre, see PropEntity).
+        /// </summary>
         private static Vector3 GetLocalCentre(PropEntity propEnt)
         {
-            return propEnt.Bound.Offset + Vector3.UnitZ * (propEnt.Bound.Height * 0.5f);
+            return propEnt.Bound.Offset;
         }
 
         private static Vector3 GetCentre(PropEntity propEnt)

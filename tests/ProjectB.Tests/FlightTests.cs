@@ -69,7 +69,7 @@ namespace ProjectB.Tests
             }
             finally
             {
-                m_game.Controller.MouseAnalogL = Vector2.Zero;
+                GameFixture.ReleaseInput(m_game);
             }
 
             Assert.True(flapper.Entity.Spatial.Position.Z > start.Z + 0.2f);
@@ -103,6 +103,7 @@ namespace ProjectB.Tests
                 float longest = 0.0f;
                 float farthest = 0.0f;
                 float reeledIn = 0.0f;
+                GameFixture.ReleaseInput(m_game);
                 // Reel out, reel in, then flap against the line: four seconds each.
                 foreach (float stick in new[] { 1.0f, -1.0f, 0.0f })
                 {
@@ -134,7 +135,7 @@ namespace ProjectB.Tests
             }
             finally
             {
-                m_game.Controller.MouseAnalogL = Vector2.Zero;
+                GameFixture.ReleaseInput(m_game);
                 world.GenerateNewWorld(m_game);
             }
         }
@@ -263,6 +264,7 @@ namespace ProjectB.Tests
             {
                 FlyMode fly = new FlyMode(m_game, world);
                 RunTime frame = GameFixture.Step(1.0f / 30.0f);
+                GameFixture.ReleaseInput(m_game);
                 fly.SwitchModeStart(frame);
                 Kite kite = world.Kite;
                 kite.RotX = kite.RotY = kite.RotZ = Quaternion.Identity;

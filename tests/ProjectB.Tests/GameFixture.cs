@@ -1,5 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using ProjectB;
 using Xunit;
 
@@ -27,6 +28,18 @@ namespace ProjectB.Tests
             RunTime runTime = new RunTime();
             runTime.Update(frameTime);
             return runTime;
+        }
+
+        /// <summary>
+        /// Feeds the Controller two frames with nothing held, so no button, stick or mouse
+        /// movement is left from an earlier test.
+        /// </summary>
+        public static void ReleaseInput(GameManager game)
+        {
+            for (int i = 0; i < 2; ++i)
+            {
+                game.Controller.Update(Step(1.0f / 60.0f), new KeyboardState(), new MouseState(), new GamePadState());
+            }
         }
 
         public void Dispose()
