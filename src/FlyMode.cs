@@ -326,7 +326,7 @@ namespace ProjectB
                 {
                     closestGateDist /= 10f;
                     float veloTime = 1f - m_world.Kite.VelocityPercent;
-                    // Near an uncleansed gate, time slows the closer and slower the kite is. For
+                    // Near an uncleansed gate, time slows the closer and faster the kite is. For
                     // example, at distance 3 (0.3) and 20% speed (veloTime 0.8), moveTime is 0.8
                     // and the scale is SmoothStep(0.3, 1, 0.8), about 0.9.
                     float moveTime = MathUtil.Max(closestGateDist, veloTime);

@@ -89,6 +89,11 @@ namespace ProjectB.Tests
                 RunTime step = GameFixture.Step(1.0f / 60.0f);
                 Kite kite = world.Kite;
                 kite.Entity.Spatial.Position = anchorPos + new Vector3(0.0f, 6.0f, 2.0f);
+                kite.Velocity = kite.Acceleration = Vector3.Zero;
+                // As FlyMode sets them every frame (the shared kite keeps them from any earlier
+                // flight, not the Kite's own defaults).
+                kite.MaxHeight = 5.0f;
+                kite.MaxVelocity = 10.0f;
                 KiteController controller = new KiteController();
                 controller.GetInRangeMoorings(m_game, kite);
                 Assert.True(kite.AnchorInRange);
@@ -125,12 +130,14 @@ namespace ProjectB.Tests
                     }
                 }
 
-                // The line goes from its longest to its shortest; the kite eases after the line,
-                // up to a unit behind it, and flaps back out as far as the line lets it.
+                // The line goes from its longest to its shortest; the kite eases after the line at
+                // 10 a second, so at its top speed (1.5 times MaxVelocity) it trails it by up to
+                // 1.5 units, and flaps back out as far as the line lets it.
+                float trail = 1.5f * kite.MaxVelocity / 10.0f + 0.25f;
                 Assert.Equal(KiteController.MaxAnchorDistance, longest);
                 Assert.Equal(1.0f, shortest);
-                Assert.True(farthest < KiteController.MaxAnchorDistance + 1.0f, "kite " + farthest + " from the mooring");
-                Assert.True(reeledIn < 2.0f, "reeled in to " + reeledIn);
+                Assert.True(farthest < KiteController.MaxAnchorDistance + trail, "kite " + farthest + " from the mooring");
+                Assert.True(reeledIn < 1.0f + trail, "reeled in to " + reeledIn);
                 Assert.True(kite.Anchored);
             }
             finally
@@ -153,8 +160,9 @@ namespace ProjectB.Tests
             gates.SetGates(m_game, props);
             Assert.Single(gates.Gates);
 
-            // The placeholder cube's opening: centre 0.5 up, radius about 0.87, across local Y.
-            Vector3 centre = gateEnt.Spatial.Position + new Vector3(0.0f, 0.0f, 0.5f);
+            // The opening: centred on the bound's offset (the placeholder cube's sphere, radius
+            // about 1), across local Y.
+            Vector3 centre = gateEnt.Spatial.Position + gateEnt.Bound.Offset;
             Vector3 side = new Vector3(2.0f, 0.0f, 0.0f);
             Assert.True(gates.PassThroughGate(0, centre - Vector3.UnitY, centre + Vector3.UnitY));
             Assert.True(gates.PassThroughGate(0, centre + Vector3.UnitY, centre - Vector3.UnitY));
@@ -269,11 +277,12 @@ namespace ProjectB.Tests
                 Kite kite = world.Kite;
                 kite.RotX = kite.RotY = kite.RotZ = Quaternion.Identity;
                 kite.Entity.Spatial.Rotation = Quaternion.Identity;
-                Vector3 centre = gatePos + new Vector3(0.0f, 0.0f, 0.5f);
+                // The opening's centre: the unturned, unscaled gate's bound offset.
+                Vector3 centre = gatePos + world.Gates.Gates[0].PropEnt.Bound.Offset;
 
-                // Hanging still three units before it: time slows.
+                // Flying at it three units before it: time slows (the faster, the more).
                 kite.Entity.Spatial.Position = centre - Vector3.UnitY * 3.0f;
-                kite.Velocity = Vector3.Zero;
+                kite.Velocity = Vector3.UnitY * 5.0f;
                 fly.Update(frame);
                 Assert.True(world.TimeScaleEnv < 1.0f);
                 Assert.False(world.Gates.Gates[0].Cleansed);
