@@ -230,6 +230,8 @@ namespace ProjectB
 
         public override void SwitchModeEnd(RunTime runTime)
         {
+            // The builder rebuilds the world from its data, so the flight's progress is kept there.
+            m_world.SaveWorldToData();
         }
 
         public override void Update(RunTime runTime)

@@ -302,5 +302,28 @@ namespace ProjectB.Tests
                 world.GenerateNewWorld(m_game);
             }
         }
+    
+        [Fact]
+        public void TheBuilderKeepsWhatFlyingDid()
+        {
+            World world = m_game.Scenarios.World;
+            world.GenerateNewWorld(m_game);
+            PlaceProps(world, ("prp_gate", Above(world, 0.0f, 0.0f, 3.0f)));
+            RunTime frame = GameFixture.Step(1.0f / 30.0f);
+            try
+            {
+                m_game.Scenarios.RequestScene(ScenarioManager.Scene.Game, frame);
+                world.Gates.CleanseGate(0);
+                world.Kite.Entity.Spatial.Position = Above(world, 20.0f, 30.0f, 4.0f);
+                m_game.Scenarios.RequestScene(ScenarioManager.Scene.WorldBuilder, frame);
+                Assert.True(world.Gates.Gates[0].Cleansed);
+                Assert.Equal(Above(world, 20.0f, 30.0f, 4.0f), world.Kite.Entity.Spatial.Position);
+            }
+            finally
+            {
+                m_game.Scenarios.RequestScene(ScenarioManager.Scene.MainMenu, frame);
+                world.GenerateNewWorld(m_game);
+            }
+        }
     }
 }
