@@ -25,7 +25,7 @@ namespace ProjectB
         /// <summary>
         /// The item, or the default item when the handle is not loaded (null when there is none).
         /// </summary>
-        public virtual T Get(Handle<T> handle)
+        public T Get(Handle<T> handle)
         {
             return m_data.Contains(handle) ? m_data.Get(handle) : m_data.Get(m_default);
         }

@@ -21,7 +21,7 @@ namespace ProjectB
 
         public uint ID { get { return m_id; } }
 
-        public static uint Hash(string name)
+        private static uint Hash(string name)
         {
             uint hash = 2166136261;
             if (name != null)

@@ -1,6 +1,7 @@
-// Stand-in for the game's renderer, which is not rebuilt here. It keeps what the scenes push and
-// draws the screen sprites and text with SpriteBatch, so menus and overlays show; the 3D passes
-// (meshes, shadows, reflections, post-processing) draw nothing.
+// Stand-in for the game's renderer, which is not rebuilt here. It keeps the screen sprites and text
+// the scenes push and draws them with SpriteBatch, so menus and overlays show; what the 3D passes
+// push (props, meshes, lights) is not kept, and those passes (shadows, reflections,
+// post-processing) draw nothing.
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -28,11 +29,11 @@ namespace ProjectB
         public void Push(ScreenText text) { m_texts.Add(text); }
         public void Push(List<ScreenSprite> sprites) { m_sprites.AddRange(sprites); }
         public void Push(List<ScreenText> texts) { m_texts.AddRange(texts); }
-        public void Push(Light light, bool shadow) { m_lights.Add(light); }
-        public void Push(List<PropEntity> props, Camera camera) { m_props.AddRange(props); }
-        public void Push(PropEntity prop, Camera camera) { m_props.Add(prop); }
-        public void Push(List<MeshEntity> meshes, Camera camera) { m_meshes.AddRange(meshes); }
-        public void PushNoCull(PropEntity prop) { m_props.Add(prop); }
+        public void Push(Light light, bool shadow) { }
+        public void Push(List<PropEntity> props, Camera camera) { }
+        public void Push(PropEntity prop, Camera camera) { }
+        public void Push(List<MeshEntity> meshes, Camera camera) { }
+        public void PushNoCull(PropEntity prop) { }
 
         /// <summary>
         /// Draws the pushed sprites and text in screen fractions, lower Depth on top, then forgets them.
@@ -82,13 +83,13 @@ namespace ProjectB
             m_texts.Clear();
         }
 
-        public void FlushMeshesShadow() { m_props.Clear(); m_meshes.Clear(); }
+        public void FlushMeshesShadow() { }
         public void FlushMeshOpaque(float time, Camera camera, int pass, bool reflection) { }
-        public void FlushMeshAll(float time, Camera camera, int pass, bool reflection) { m_props.Clear(); m_meshes.Clear(); }
-        public void FlushMeshAlpha(float time, Camera camera, int pass, bool reflection, bool sort) { m_props.Clear(); m_meshes.Clear(); }
+        public void FlushMeshAll(float time, Camera camera, int pass, bool reflection) { }
+        public void FlushMeshAlpha(float time, Camera camera, int pass, bool reflection, bool sort) { }
         public void FlushMeshSetup(Camera camera, bool reflection) { }
         public void FlushMeshLightShaderComplete() { }
-        public void FlushLights() { m_lights.Clear(); }
+        public void FlushLights() { }
 
         public void ClearScreen(Color color) { m_game.GraphicsDevice.Clear(color); }
         public void ClearDepth() { m_game.GraphicsDevice.Clear(ClearOptions.DepthBuffer, Color.Black, 1.0f, 0); }
@@ -103,8 +104,5 @@ namespace ProjectB
         private SpriteBatch m_spriteBatch;
         private List<ScreenSprite> m_sprites = new List<ScreenSprite>();
         private List<ScreenText> m_texts = new List<ScreenText>();
-        private List<Light> m_lights = new List<Light>();
-        private List<PropEntity> m_props = new List<PropEntity>();
-        private List<MeshEntity> m_meshes = new List<MeshEntity>();
     }
 }
