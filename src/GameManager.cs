@@ -69,11 +69,15 @@ namespace ProjectB
         }
 
         /// <summary>
-        /// Shows a load screen with the status while the returned lock is held.
+        /// Shows a load screen with the status while the returned lock is held. The frame with it is
+        /// drawn and presented at once, so it shows while a foreground save holds the frame.
         /// </summary>
         public LightSpinLock QueueLoadScreenEvent(GameSettings.GameStatus status)
         {
-            return m_loadScreen.Queue(status);
+            LightSpinLock eventLock = m_loadScreen.Queue(status);
+            Draw(new GameTime());
+            GraphicsDevice.Present();
+            return eventLock;
         }
 
         /// <summary>

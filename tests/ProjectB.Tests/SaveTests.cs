@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
 using ProjectB;
 using Xunit;
@@ -154,12 +155,42 @@ namespace ProjectB.Tests
             builder.Update(GameFixture.Step(0.1f));
             Assert.False(File.Exists(saveFile));
 
-            // With the device writable the next autosave is flagged and written 3 seconds on.
+            // With the device writable the next autosave is flagged and written 3 seconds on, and
+            // the frame with "Writing save..." is drawn and presented before the save holds it.
             builder.Update(GameFixture.Step(301.0f));
             builder.Update(GameFixture.Step(0.1f));
             builder.Update(GameFixture.Step(4.0f));
+            GraphicsDevice graphics = m_game.GraphicsDevice;
+            graphics.Clear(Color.Magenta);
             builder.Update(GameFixture.Step(0.1f));
             Assert.True(File.Exists(saveFile));
+
+            // Nothing of the cleared screen is left; the scene is dimmed, so only the status text
+            // is bright, and all of it lies in the text's box (0.45 to 0.55 of the height).
+            int width = graphics.PresentationParameters.BackBufferWidth;
+            int height = graphics.PresentationParameters.BackBufferHeight;
+            Color[] frame = new Color[width * height];
+            graphics.GetBackBufferData(frame);
+            int magenta = 0, bright = 0, brightOutside = 0;
+            for (int i = 0; i < frame.Length; ++i)
+            {
+                if (frame[i] == Color.Magenta)
+                {
+                    ++magenta;
+                }
+                else if (frame[i].R > 200 && frame[i].G > 200 && frame[i].B > 200)
+                {
+                    ++bright;
+                    int row = i / width;
+                    if (row < height * 0.45f || row > height * 0.55f)
+                    {
+                        ++brightOutside;
+                    }
+                }
+            }
+            Assert.Equal(0, magenta);
+            Assert.True(bright > 0);
+            Assert.Equal(0, brightOutside);
         }
     }
 }
