@@ -31,7 +31,7 @@ namespace ProjectB {
     private DateTime m_lastDirWriteTime;
     /// <summary>
     /// Last seen file write time per asset; an asset absent here is treated as new by
-    /// ReloadOldFiles and gets an extra count.
+    /// ReloadOldFiles, which only records its time.
     /// </summary>
     private Dictionary<DoubleHandle<AssetData>, DateTime> m_assetWriteTime;
 
@@ -71,23 +71,30 @@ namespace ProjectB {
         ContentManager contentMngr = new ContentManager(m_contentMaster.ServiceProvider,
           m_contentMaster.RootDirectory);
 
-        // The body always ends in break, so at most one attempt is made; a failed load is
-        // swallowed and the set stays unregistered, yet its handle is still returned.
+        // The body always ends in break, so at most one attempt is made; a failed load takes
+        // back the counts it added, disposes the set's manager and is thrown on.
         for(int index = 0; index < 10; index++)
         {
+          AssetSet assetSet = null;
+          int counted = 0;
           try
           {
             AssetData[] assetDataArray = contentMngr.Load<AssetData[]>(name);
-            AssetSet assetSet = new AssetSet(assetDataArray);
-            // Counts are added before the set is registered; if a later asset throws, earlier ones
-            // keep their counts with no set to release them.
+            assetSet = new AssetSet(assetDataArray);
+            // Counts are added before the set is registered; the asset that throws is counted too.
             foreach (AssetData assetData in assetSet.AssetList) {
+              ++counted;
               AddLoad(assetData);
             }
             m_dataSet.Add(assetSetHandle, name, assetSet, contentMngr);
           }
         catch
         {
+          for (int i = 0; i < counted; i++) {
+            DecrementUsage(new DoubleHandle<AssetData>(assetSet.AssetList[i].AssetName, assetSet.AssetList[i].AssetType));
+          }
+          contentMngr.Dispose();
+          throw;
         }
           break;
         }
@@ -97,17 +104,16 @@ namespace ProjectB {
 
     public Handle<AssetSet> Reload(string name) {
       Handle<AssetSet> assetSetHandle = new Handle<AssetSet>(name);
-      // Only the set is unloaded here; the per-asset counts from its earlier load are not
-      // decremented before Load adds them again.
+      // The set is unloaded with its per-asset counts, so Load counts them once again.
       if (m_dataSet.Contains(assetSetHandle)) {
-        m_dataSet.Unload(assetSetHandle);
+        Unload(assetSetHandle);
       }
       Load(name);
       return assetSetHandle;
     }
 
     public void Unload(Handle<AssetSet> handle) {
-      // Each asset in the set loses one use; the set itself is not removed from m_dataSet here.
+      // Each asset in the set loses one use, then the set is removed from m_dataSet.
       if (m_dataSet.Exists(handle)) {
         AssetSet assetSet = m_dataSet.Get(handle);
         foreach (AssetData assetData in assetSet.AssetList) {
@@ -115,6 +121,7 @@ namespace ProjectB {
             assetData.AssetType);
           DecrementUsage(dhAssetData);
         }
+        m_dataSet.Unload(handle);
       }
     }
 
@@ -232,7 +239,7 @@ namespace ProjectB {
           m_game.Particles.Unload(assetData.AssetName);
         }
         else if (assetData.AssetType.Equals("assetset")) {
-          m_game.Assets.Load(assetData.AssetName);
+          m_game.Assets.Unload(new Handle<AssetSet>(assetData.AssetName));
         }
         else {
           throw new Exception("unloading unknown asset type");
@@ -321,7 +328,7 @@ namespace ProjectB {
             if (name.Equals(assetData.AssetName))
             {
               //if already loaded, check if file has been changed
-              string fullFilePath = Path.Combine(folder, filePath);
+              string fullFilePath = filePath;
               // The first sighting only records this time; later scans reload when the stored time
               // differs.
               DateTime time = File.GetLastWriteTime(fullFilePath);
@@ -339,7 +346,6 @@ namespace ProjectB {
               else
               {
                 //add unknown asset to reload list
-                AddLoad(assetData);
                 m_assetWriteTime.Add(assetHan, time);
                 //assures we emumerate the list again;
                 loop = true;

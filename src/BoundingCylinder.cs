@@ -10,9 +10,9 @@ namespace ProjectB
 			m_offset = offset;
 			m_height = height;
 			m_radius = radius;
-			// m_max is the larger of radius and height; GetSphere uses it as the sphere radius, so
+			// m_max is the distance to the top rim; GetSphere uses it as the sphere radius, so
 			// the sphere covers the cylinder.
-			m_max = (m_radius > m_height) ? m_radius : m_height;
+			m_max = (float)System.Math.Sqrt(m_radius * m_radius + m_height * m_height);
 		}
 
 
@@ -21,7 +21,7 @@ namespace ProjectB
 			m_offset = offset;
 			m_height = height;
 			m_radius = radius;
-			m_max = (m_radius > m_height) ? m_radius : m_height;
+			m_max = (float)System.Math.Sqrt(m_radius * m_radius + m_height * m_height);
 		}
 
 
@@ -58,9 +58,9 @@ namespace ProjectB
 		/// </summary>
 		public bool PointInBounds(Matrix boundMatrix, Vector3 point)
 		{
-			Vector3 pointA = Vector3.Transform(point, Matrix.Transpose(boundMatrix));
+			Vector3 pointA = Vector3.Transform(point, Matrix.Invert(boundMatrix));
 			pointA -= m_offset;
-			if (point.Z < m_height)
+			if (pointA.Z < m_height)
 			{
 				float sqr = pointA.X * pointA.X;
 				sqr += pointA.Y * pointA.Y;
@@ -85,9 +85,10 @@ namespace ProjectB
 			set
 			{
 				m_radius = value;
-				if (value > m_max)
+				float max = (float)System.Math.Sqrt(m_radius * m_radius + m_height * m_height);
+				if (max > m_max)
 				{
-					m_max = value;
+					m_max = max;
 				}
 			}
 		}
@@ -99,9 +100,10 @@ namespace ProjectB
 			set
 			{
 				m_height = value;
-				if (value > m_max)
+				float max = (float)System.Math.Sqrt(m_radius * m_radius + m_height * m_height);
+				if (max > m_max)
 				{
-					m_max = value;
+					m_max = max;
 				}
 			}
 		}

@@ -56,6 +56,7 @@ namespace ProjectB
             set
             {
                 m_dirtyProjection = true;
+                m_dirtyFrustum = true;
                 m_viewportPosition = value;
             }
         }
@@ -77,6 +78,8 @@ namespace ProjectB
             set 
             {
                 m_fov = value;
+                m_dirtyProjection = true;
+                m_dirtyFrustum = true;
             }
         }
 
@@ -146,6 +149,8 @@ namespace ProjectB
             set
             {
                 m_ortho = value;
+                m_dirtyProjection = true;
+                m_dirtyFrustum = true;
             }
         }
 
@@ -206,6 +211,9 @@ namespace ProjectB
             m_eye[0] = m_spatial.Local.Position;
             m_eye[1] = m_direction;
             m_eye[2] = up;
+
+            //Keep the rotation, so a later move recalculates this view
+            m_spatial.Rotation = Quaternion.CreateFromRotationMatrix(Matrix.Invert(m_view));
 
             m_dirtyView = false;
             m_dirtyFrustum = true;
@@ -300,7 +308,7 @@ namespace ProjectB
             m_spatial.Rotation = MathUtil.CreateRotation(ref m_direction, view.Up);
 
             //Update clip data
-            m_boundingFrustum.Matrix = View * Projection;
+            m_boundingFrustum.Matrix = m_view * m_projection;
 
             m_dirtyView = false;
             m_dirtyProjection = false;

@@ -88,6 +88,12 @@ namespace ProjectB
                         continue;
                     }
                 }
+
+                // every attempt failed: nothing holds the content manager
+                if (attempts == MaximumIoAttempts)
+                {
+                    contentManager.Dispose();
+                }
             }
             return handle;
         }

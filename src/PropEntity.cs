@@ -33,7 +33,7 @@ namespace ProjectB
 
         /// <summary>
         /// A cylinder around the union of the model's bounding spheres, centred on it (the way
-        /// TerrainGeometry sets its chunks' bounds), so GetSphere gives back that sphere.
+        /// TerrainGeometry sets its chunks' bounds), so GetSphere gives a sphere around it.
         /// </summary>
         private void FitBound()
         {

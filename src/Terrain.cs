@@ -502,8 +502,8 @@ namespace ProjectB
                                     float roundOffHeight, float dipBelowHeight, bool ignoreLock)
         {
             Vector3 dist = secondPos - firstPos;
-            // A zero-length run makes length 0, so step becomes infinite and heightOffset divides
-            // by zero; the curve is then sampled only at t = 0.
+            // A zero-length run makes length 0, so step becomes infinite and heightOffset is 0; the
+            // curve is then sampled only at t = 0.
             float length = dist.Length()*TERRAINSCALEINV;
             // The step is a quarter of a vertex per step along the chord. For example, a chord of
             // 80 world units is 10 vertices, so there are about 40 samples.
@@ -522,7 +522,7 @@ namespace ProjectB
                 exJ = 1;
             }
             //This is so we aren't super low in the middle
-            float heightOffset = -MathUtil.Abs(((firstPos.Z - secondPos.Z)/length));
+            float heightOffset = (length > 0.0f) ? -MathUtil.Abs(((firstPos.Z - secondPos.Z)/length)) : 0.0f;
             roundOffHeight += heightOffset;
 
             int tempIndexI = -1;

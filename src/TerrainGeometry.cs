@@ -311,8 +311,8 @@ namespace ProjectB
 
                 //setup the bound offset vector
                 Vector3 boundOffset = new Vector3();
-                boundOffset.X = 0.0f;
-                boundOffset.Y = 0.0f;
+                boundOffset.X = CHUNKWIDTHH;
+                boundOffset.Y = CHUNKWIDTHH;
                 boundOffset.Z = heightOffset;
 
                 //set bounds values

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using ProjectB;
 using Xunit;
@@ -60,6 +61,43 @@ namespace ProjectB.Tests
         }
 
         [Fact]
+        public void UnloadingASetReleasesItsAssetsAndLoadingItAgainBringsThemBack()
+        {
+            Handle<AssetSet> main = new Handle<AssetSet>(GameManager.MainAssetSet);
+            Handle<Texture2D> texture = new Handle<Texture2D>("ui_go_md_bg");
+            AssetData nested = new AssetData { AssetName = GameManager.MainAssetSet, AssetType = "assetset" };
+            try
+            {
+                // A folder scan that first sees the set's files only notes their times.
+                m_game.Assets.ReloadOldFiles(Path.Combine(AppContext.BaseDirectory, m_game.Content.RootDirectory));
+                m_game.Assets.Reload(GameManager.MainAssetSet);
+                m_game.Assets.Unload(main);
+                Assert.False(m_game.Assets.IsLoaded(main));
+                Assert.False(m_game.Textures.IsLoaded(texture));
+
+                m_game.Assets.Load(GameManager.MainAssetSet);
+                Assert.True(m_game.Textures.IsLoaded(texture));
+                m_game.Assets.Unload(main);
+
+                // A set listed in another set loads and unloads with its last use.
+                m_game.Assets.AddLoad(nested);
+                Assert.True(m_game.Assets.IsLoaded(main));
+                m_game.Assets.DecrementUsage(new DoubleHandle<AssetData>(nested.AssetName, nested.AssetType));
+                Assert.False(m_game.Assets.IsLoaded(main));
+                Assert.False(m_game.Textures.IsLoaded(texture));
+
+                // A set that cannot be read is not taken for loaded.
+                Assert.Throws<ContentLoadException>(() => m_game.Assets.Load("ast_missing"));
+                Assert.False(m_game.Assets.IsLoaded(new Handle<AssetSet>("ast_missing")));
+            }
+            finally
+            {
+                m_game.Assets.Load(GameManager.MainAssetSet);
+            }
+            Assert.True(m_game.Textures.IsLoaded(texture));
+        }
+
+        [Fact]
         public void AMissingModelGivesTheDefaultModel()
         {
             Assert.NotNull(m_game.Models.Get(new Handle<Model>("mdl_def")));
@@ -95,6 +133,15 @@ namespace ProjectB.Tests
 
             Assert.NotSame(before, m_game.Props.Get(water));
             Assert.Equal(before.Category, m_game.Props.Get(water).Category);
+
+            // The same through the content folder's relative path.
+            m_game.Assets.ReloadOldFiles(m_game.Content.RootDirectory);
+            before = m_game.Props.Get(water);
+            File.Copy(file, file + ".new");
+            File.SetLastWriteTime(file + ".new", DateTime.Now.AddMinutes(2));
+            File.Move(file + ".new", file, true);
+            m_game.Assets.ReloadOldFiles(m_game.Content.RootDirectory);
+            Assert.NotSame(before, m_game.Props.Get(water));
         }
     }
 }

@@ -43,6 +43,36 @@ namespace ProjectB.Tests
             Matrix projection = camera.Projection;
             float aspect = projection.M22 / projection.M11;
             Assert.Equal(16.0f / 9.0f / 0.9f, aspect, 3);
+
+            // A lens change after the projection was made is seen by the next one.
+            camera.FOV = MathHelper.PiOver4;
+            Assert.Equal(1.0f / (float)System.Math.Tan(MathHelper.PiOver4 / 2.0f), camera.Projection.M22, 3);
+            camera.Orthographic = true;
+            Assert.Equal(2.0f / camera.OrthographicHeight, camera.Projection.M22, 3);
+        }
+
+        [Fact]
+        public void CameraKeepsTheMatricesItIsGiven()
+        {
+            Matrix view = Matrix.CreateLookAt(new Vector3(10.0f, 0.0f, 5.0f), Vector3.Zero, Vector3.UnitZ);
+            Matrix projection = Matrix.CreatePerspectiveFieldOfView(1.0f, 1.5f, 1.0f, 100.0f);
+            Camera camera = new Camera();
+            camera.SetMatrix(view, projection);
+            Assert.Equal(view, camera.View);
+            Assert.Equal(projection, camera.Projection);
+            Assert.Equal(view * projection, camera.BoundingFrustum.Matrix);
+        }
+
+        [Fact]
+        public void ASplineWithItsMiddlePointsTogetherWritesFiniteHeights()
+        {
+            Terrain terrain = new Terrain();
+            terrain.GenerateNewTerrain();
+            Vector3 before = new Vector3(-16.0f, 0.0f, 20.0f);
+            Vector3 middle = new Vector3(0.0f, 0.0f, 20.0f);
+            Vector3 after = new Vector3(16.0f, 0.0f, 20.0f);
+            terrain.SetSplineHeight(ref before, ref middle, ref middle, ref after, 1.0f, 0.0f, true);
+            Assert.All(terrain.Heights, h => Assert.True(float.IsFinite(h)));
         }
 
         [Fact]

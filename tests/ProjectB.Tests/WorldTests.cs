@@ -84,11 +84,19 @@ namespace ProjectB.Tests
             entity.Prop = new Handle<Prop>("prp_mooring");
             BoundingSphere sphere;
             entity.Bound.GetSphere(entity.Spatial, out sphere);
-            Assert.InRange(sphere.Radius, 0.866f, 1.2f);
+            // The sphere passes through the cylinder's rim, so it holds the whole cylinder.
+            Vector3 rim = entity.Bound.Offset + new Vector3(entity.Bound.Radius, 0.0f, entity.Bound.Height);
+            Assert.Equal(Vector3.Distance(rim, sphere.Center), sphere.Radius, 3);
             foreach (Vector3 corner in new BoundingBox(new Vector3(-0.5f, -0.5f, 0.0f), new Vector3(0.5f, 0.5f, 1.0f)).GetCorners())
             {
                 Assert.True(Vector3.Distance(corner, sphere.Center) <= sphere.Radius + 0.001f);
             }
+
+            // A point is tested in the prop's own space, wherever the prop stands.
+            entity.Spatial.Position = new Vector3(10.0f, 20.0f, 5.0f);
+            Vector3 inside = entity.Spatial.Position + entity.Bound.Offset;
+            Assert.True(entity.Bound.PointInBounds(entity.Spatial.World.Matrix, inside));
+            Assert.False(entity.Bound.PointInBounds(entity.Spatial.World.Matrix, inside + Vector3.UnitZ * 2.0f * entity.Bound.Height));
         }
 
         [Fact]
@@ -111,6 +119,12 @@ namespace ProjectB.Tests
             Assert.Equal(Terrain.TerrainSpatialScale, chunk.Spatial.Scale);
             MeshEntity other = geometry.Meshes.Single(m => m.Spatial.Position == Terrain.TerrainOffset);
             Assert.True(other.Bound.Offset.Z + other.Bound.Height < 400.0f);
+
+            // The chunk's sphere stands over its middle.
+            BoundingSphere sphere;
+            chunk.Bound.GetSphere(chunk.Spatial, out sphere);
+            Vector3 middle = corner + new Vector3(Terrain.CHUNKWIDTHF, Terrain.CHUNKWIDTHF, 0.0f) * 0.5f;
+            Assert.Equal(new Vector2(middle.X, middle.Y), new Vector2(sphere.Center.X, sphere.Center.Y));
         }
 
         [Fact]
