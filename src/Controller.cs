@@ -53,9 +53,9 @@ namespace ProjectB
         public Vector2 AnalogL, AnalogR, AnalogDeltaL, AnalogDeltaR, MouseAnalogL, MouseAnalogR;
 
         /// <summary>
-        /// The right trigger, 0..1; TriggerDeltaR is it times the frame time.
+        /// The triggers, 0..1; TriggerDeltaR is the right one times the frame time.
         /// </summary>
-        public float TriggerR, TriggerDeltaR;
+        public float TriggerL, TriggerR, TriggerDeltaR;
 
         /// <summary>
         /// Reads the devices; the game calls it once a frame before the scenes update.
@@ -78,6 +78,7 @@ namespace ProjectB
             AnalogR = ClampStick(pad.ThumbSticks.Right + KeyAxes(keys, Keys.J, Keys.L, Keys.K, Keys.I));
             AnalogDeltaL = AnalogL * dt;
             AnalogDeltaR = AnalogR * dt;
+            TriggerL = MathUtil.Max(pad.Triggers.Left, keys.IsKeyDown(Keys.Z) ? 1.0f : 0.0f);
             TriggerR = MathUtil.Max(pad.Triggers.Right, keys.IsKeyDown(Keys.C) ? 1.0f : 0.0f);
             TriggerDeltaR = TriggerR * dt;
 

@@ -514,8 +514,11 @@ namespace ProjectB
             {
                 Vector3 captureVelocity = velocity;
                 // The spawn point is pushed back along the direction of travel by the height, so
-                // the effect trails behind. A zero velocity would give a NaN direction here.
-                captureVelocity.Normalize();
+                // the effect trails behind. A zero velocity leaves it under the entity.
+                if (speed > 0f)
+                {
+                    captureVelocity.Normalize();
+                }
                 kitePos = entitySpatial.Position - (captureVelocity * distZ);
                 terrainZ = terrain.GetSmoothHeight(kitePos);
                 bool water = false;

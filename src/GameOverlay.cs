@@ -84,7 +84,7 @@ namespace ProjectB
         private int m_badgeRowVisibleStart;
         private int m_badgeRowCount;
         /// <summary>
-        /// Badges in the last, partly filled row; 0 when the count is a multiple of 5.
+        /// Badges in the last row; 5 when the count is a multiple of 5, so that row is full.
         /// </summary>
         private int m_badgeBottomColumns;
         private ScreenText m_badgeTextName;
@@ -188,6 +188,7 @@ namespace ProjectB
             sprite = new ScreenSprite(texture, new Vector2(), PlayModeIconScale);
             sprite.Depth = 0.25f;
             m_playModeSelectionOutline = sprite;
+            m_screenSprites[(int)Mode.PlayModes].Add(sprite);
 
             m_playModeSelection = SelectPlayMode.Conductor;
 
@@ -301,6 +302,7 @@ namespace ProjectB
             texture = new Handle<Texture2D>("ui_go_aw_select");
             m_badgeSelectOutline = new ScreenSprite(texture, new Vector2(), BadgeIconScale);
             m_badgeSelectOutline.Depth = 0.25f;
+            m_screenSprites[(int)Mode.Badges].Add(m_badgeSelectOutline);
             
             
 
@@ -371,7 +373,7 @@ namespace ProjectB
 
             int rowCount = triggerCount / 5;
             int bottomColumns = triggerCount - rowCount * 5;
-            m_badgeBottomColumns = bottomColumns;
+            m_badgeBottomColumns = (bottomColumns > 0) ? bottomColumns : 5;
             if (bottomColumns > 0)
             {
                 rowCount++;
@@ -603,9 +605,8 @@ namespace ProjectB
                 {
                     TimeSpan dtDifference = DateTime.Now.Subtract(triggers[selectedIndex].DateTimeEarned);
                     int days = dtDifference.Days;
-                    // Days, Hours and Minutes are TimeSpan components, not totals. Exactly 1 day
-                    // or 1 hour falls through to the next finer unit, so 1 day and 5 hours shows
-                    // "Earned 5 hours ago."
+                    // Whole days, then total hours and minutes, so 1 day and 5 hours shows
+                    // "Earned 29 hours ago."
                     if (days > 1)
                     {
                         m_badgeTextEarnDate.Text.Append("Earned ");
@@ -614,7 +615,7 @@ namespace ProjectB
                     }
                     else
                     {
-                        int hours = dtDifference.Hours;
+                        int hours = (int)dtDifference.TotalHours;
                         if (hours > 1)
                         {
                             m_badgeTextEarnDate.Text.Append("Earned ");
@@ -623,7 +624,7 @@ namespace ProjectB
                         }
                         else
                         {
-                            int minutes = dtDifference.Minutes;
+                            int minutes = (int)dtDifference.TotalMinutes;
                             if (minutes > 2)
                             {
                                 m_badgeTextEarnDate.Text.Append("Earned ");

@@ -192,7 +192,7 @@ namespace ProjectB
             ap.Normalize();
 
 
-            float apLenSq = ap.LengthSquared();
+            float apLenSq = (position - apos).LengthSquared();
 
 
             int count = Anchors.Count;
@@ -210,7 +210,7 @@ namespace ProjectB
 
                     float abLenSq = ab.LengthSquared();
 
-                    if (apLenSq < abLenSq) // only do the test if the point is within the line segment
+                    if (abLenSq < apLenSq) // only do the test if the point is within the line segment
                     { 
                         ab.Normalize();
 

@@ -218,6 +218,7 @@ namespace ProjectB
 					else
 					{
 						Message.Active = false;
+						Message.Time = 0.0f;
 					}
 				}
 			}

@@ -540,9 +540,9 @@ namespace ProjectB
                     if (distance < selectedRadius)
                     {
                         // Turns the selected prop's radius back into a zoom fraction, then
-                        // rebuilds the distance from it. For example, radius 16 gives (16 - 1) /
-                        // 30 = 0.5, so m_zoom becomes 0.5 and distance becomes 15.5.
-                        distance = ((selectedRadius - 1.0f) / 30.0f); /// get pos within rang
+                        // rebuilds the distance from it. For example, radius 30 gives (30 - 1) /
+                        // 29 = 1, so m_zoom becomes 1 and distance becomes 30.
+                        distance = ((selectedRadius - 1.0f) / MaxZoom); /// get pos within rang
                         m_zoom = distance;
                         distance = MaxZoom * distance + 1.0f;
                     }
@@ -624,10 +624,10 @@ namespace ProjectB
             }
             else
             {
-                // In free-look, tilt is an angle in radians, clamped between -1 and 179 degrees.
+                // In free-look, tilt is an angle in radians, clamped between 1 and 179 degrees.
                 // This differs from the 0.01..0.95 range used by CameraLook.
                 tilt += padR.Y * (float)Math.PI;
-                tilt = MathUtil.Clamp(tilt, -FREELOOKMINTILT, FREELOOKMAXTILT);
+                tilt = MathUtil.Clamp(tilt, FREELOOKMINTILT, FREELOOKMAXTILT);
                 m_tilt = tilt;
             }
 
@@ -1038,12 +1038,11 @@ namespace ProjectB
             {
                 // MAX stands for auto-paint in place of a single palette entry.
                 TerrainColorAlterAnalysis(frameTime, Terrain.TerrainPalette.MAX);
-                // Rumble reads TriggerR even though auto-paint is held on the left trigger.
-                VibrateApplyAction(Game.Controller.TriggerR * 0.2f);
+                VibrateApplyAction(Game.Controller.TriggerL * 0.2f);
 
                 // paint color
                 const float pr = 16.0f;
-                float floatstrength = Game.Controller.TriggerR * pr;
+                float floatstrength = Game.Controller.TriggerL * pr;
                 
                 m_world.Terrain.AutoColor(
                     m_mapPosition.X, m_mapPosition.Y,

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using Microsoft.Xna.Framework.Input;
 using ProjectB;
 using Xunit;
 
@@ -66,6 +68,39 @@ namespace ProjectB.Tests
             Assert.True(badge.Earned);
             Assert.Equal(Badge(world.Triggers, "Tied Down").DateTimeEarned, badge.DateTimeEarned);
             Assert.Single(loaded.TriggerList, t => t.Earned);
+        }
+
+        [Fact]
+        public void EveryBadgeOfAFullLastRowCanBeSelected()
+        {
+            World world = new World(m_game);
+            Trigger fifth = new Trigger { Name = m_game.Strings.Add("Fifth"), Description = m_game.Strings.Add("The fifth badge.") };
+            world.Triggers.TriggerList.Add(fifth);
+            GameOverlay overlay = new GameOverlay(m_game, world);
+            overlay.UpdateBadgeLayoutData(world.Triggers);
+            FieldInfo name = typeof(GameOverlay).GetField("m_badgeTextName", BindingFlags.NonPublic | BindingFlags.Instance);
+            Func<Keys, string> press = key =>
+            {
+                GameFixture.ReleaseInput(m_game);
+                m_game.Controller.Update(GameFixture.Step(0.25f), new KeyboardState(key), new MouseState(), new GamePadState());
+                overlay.UpdateBadgeMode(GameFixture.Step(0.25f));
+                overlay.UpdateBadgeDisplay();
+                return ((ScreenText)name.GetValue(overlay)).Text.ToString();
+            };
+            try
+            {
+                // Five badges fill the one row: Right steps along it, Left from the first wraps to
+                // the fifth, Down on the last row keeps the column.
+                Assert.Equal("Time Aloft", press(Keys.Right));
+                Assert.Equal("Off the Ground", press(Keys.Left));
+                Assert.Equal("Fifth", press(Keys.Left));
+                Assert.Equal("Fifth", press(Keys.Down));
+                Assert.Equal("Off the Ground", press(Keys.Right));
+            }
+            finally
+            {
+                GameFixture.ReleaseInput(m_game);
+            }
         }
 
         [Fact]

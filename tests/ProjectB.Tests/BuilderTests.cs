@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using ProjectB;
 using Xunit;
 
@@ -24,6 +27,53 @@ namespace ProjectB.Tests
             World world = new World(m_game);
             world.GenerateNewWorld(m_game);
             return world;
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
+        /// <summary>
+        /// One game frame with the given keys down: input, then the scenes.
+        /// </summary>
+        private void Frame(float frameTime, params Keys[] keys)
+        {
+            RunTime runTime = GameFixture.Step(frameTime);
+            m_game.Controller.Update(runTime, new KeyboardState(keys), new MouseState(), new GamePadState());
+            m_game.Scenarios.Update(runTime);
+        }
+
+        /// <summary>
+        /// Runs the test in the builder scene on a new world, in the given build mode (0 props, 1
+        /// terrain), and goes back to the main menu after.
+        /// </summary>
+        private void InBuilder(int mode, Action<WorldBuilder> test)
+        {
+            World world = m_game.Scenarios.World;
+            world.GenerateNewWorld(m_game);
+            world.SaveWorldToData();
+            RunTime frame = GameFixture.Step(1.0f / 60.0f);
+            try
+            {
+                m_game.Scenarios.RequestScene(ScenarioManager.Scene.WorldBuilder, frame);
+                List<Scenario> scenes = (List<Scenario>)Field(m_game.Scenarios, "m_scenarios");
+                WorldBuilder builder = (WorldBuilder)scenes[(int)ScenarioManager.Scene.WorldBuilder];
+                Frame(0.5f);
+                if (Convert.ToInt32(Field(builder, "m_buildMode")) != mode)
+                {
+                    Frame(0.5f, Keys.Right);
+                    Frame(0.5f);
+                }
+                Assert.Equal(mode, Convert.ToInt32(Field(builder, "m_buildMode")));
+                test(builder);
+            }
+            finally
+            {
+                GameFixture.ReleaseInput(m_game);
+                m_game.Scenarios.RequestScene(ScenarioManager.Scene.MainMenu, frame);
+                world.GenerateNewWorld(m_game);
+            }
         }
 
         private static void PlaceAt(PropBuilder builder, Vector3 position)
@@ -151,6 +201,37 @@ namespace ProjectB.Tests
             Assert.Equal(new Color(0, 255, 0, (int)painted.A), painted);
             // the chunk's bound is refitted from its new highest vertex
             Assert.Equal(height + 100.0f, chunk.Bound.Offset.Z + chunk.Bound.Height, 3);
+        }
+
+        [Fact]
+        public void AutoPaintOnTheLeftTriggerRecoloursAroundTheCursor()
+        {
+            InBuilder(1, builder =>
+            {
+                Terrain terrain = m_game.Scenarios.World.Terrain;
+                Vector3 cursor = (Vector3)Field(builder, "m_mapPosition");
+                // two vertices from the cursor: inside the full trigger's 16 units
+                int edge = Terrain.GetNearestI(cursor.X) - 2 + Terrain.GetNearestJ(cursor.Y) * Terrain.TERRAINVWIDTH;
+                terrain.Colors[edge] = Color.Magenta;
+                Frame(0.1f, Keys.Z);
+                Assert.NotEqual(Color.Magenta, terrain.Colors[edge]);
+            });
+        }
+
+        [Fact]
+        public void LookingStraightUpKeepsTheSideCameraFacingAhead()
+        {
+            InBuilder(0, builder =>
+            {
+                Camera side = (Camera)Field(builder, "m_cameraSide");
+                Vector3 ahead = side.Direction;
+                for (int i = 0; i < 10; ++i)
+                {
+                    Frame(0.1f, Keys.K);
+                }
+                Assert.True(side.Direction.Z > 0.99f);
+                Assert.True(side.Direction.X * ahead.X + side.Direction.Y * ahead.Y > 0.0f);
+            });
         }
     }
 }

@@ -304,6 +304,37 @@ namespace ProjectB.Tests
         }
     
         [Fact]
+        public void ABirdRestingOnTheGroundKicksDustUnderItself()
+        {
+            World world = m_game.Scenarios.World;
+            world.GenerateNewWorld(m_game);
+            RunTime frame = GameFixture.Step(0.1f);
+            try
+            {
+                m_game.Scenarios.RequestScene(ScenarioManager.Scene.Game, frame);
+                world.Kite.Entity.Spatial.Position = Above(world, 0.0f, 0.0f, 50.0f);
+                for (int i = 0; i < 10; ++i)
+                {
+                    // As a rebuilt world hands the bird to flying: on the ground, standing still.
+                    world.Bird.Entity.Spatial.Position = Above(world, 1000.0f, 1000.0f, 0.5f);
+                    world.Bird.Velocity = Vector3.Zero;
+                    m_game.Scenarios.Update(GameFixture.Step(0.1f));
+                }
+                PolytrailGroup group = world.Particles.Group;
+                Assert.Contains(group.Alive, alive => alive);
+                for (int i = 0; i < group.Alive.Length; ++i)
+                {
+                    Assert.False(group.Alive[i] && float.IsNaN(group.Positions[i].X));
+                }
+            }
+            finally
+            {
+                m_game.Scenarios.RequestScene(ScenarioManager.Scene.MainMenu, frame);
+                world.GenerateNewWorld(m_game);
+            }
+        }
+
+        [Fact]
         public void TheBuilderKeepsWhatFlyingDid()
         {
             World world = m_game.Scenarios.World;

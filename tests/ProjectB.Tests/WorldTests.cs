@@ -142,6 +142,14 @@ namespace ProjectB.Tests
             Assert.Same(mooring, moorings.Anchors[index].PropEnt);
             Assert.Equal(10.0f, distance, 3);
             Assert.False(moorings.GetClosestAnchor(20.0f, new Vector3(0.0f, 0.0f, 10.0f), -1, out distance, out index));
+
+            // A line from a mooring catches another mooring only between it and the kite.
+            PropEntity beyond = Place(props, "prp_mooring", new Vector3(150.0f, 0.0f, 10.0f));
+            moorings.SetMoorings(m_game, props);
+            int from = moorings.Anchors.FindIndex(a => a.PropEnt == mooring);
+            Assert.False(moorings.GetIntersectingAnchor(from, new Vector3(100.0f, 0.0f, 10.0f), out index, out distance));
+            Assert.True(moorings.GetIntersectingAnchor(from, new Vector3(200.0f, 0.0f, 10.0f), out index, out distance));
+            Assert.Same(beyond, moorings.Anchors[index].PropEnt);
         }
 
         [Fact]
