@@ -35,16 +35,6 @@ namespace ProjectB.Tests
         }
 
         /// <summary>
-        /// One game frame with the given keys down: input, then the scenes.
-        /// </summary>
-        private void Frame(float frameTime, params Keys[] keys)
-        {
-            RunTime runTime = GameFixture.Step(frameTime);
-            m_game.Controller.Update(runTime, new KeyboardState(keys), new MouseState(), new GamePadState());
-            m_game.Scenarios.Update(runTime);
-        }
-
-        /// <summary>
         /// Runs the test in the builder scene on a new world, in the given build mode (0 props, 1
         /// terrain), and goes back to the main menu after.
         /// </summary>
@@ -59,11 +49,11 @@ namespace ProjectB.Tests
                 m_game.Scenarios.RequestScene(ScenarioManager.Scene.WorldBuilder, frame);
                 List<Scenario> scenes = (List<Scenario>)Field(m_game.Scenarios, "m_scenarios");
                 WorldBuilder builder = (WorldBuilder)scenes[(int)ScenarioManager.Scene.WorldBuilder];
-                Frame(0.5f);
+                GameFixture.Frame(m_game, 0.5f);
                 if (Convert.ToInt32(Field(builder, "m_buildMode")) != mode)
                 {
-                    Frame(0.5f, Keys.Right);
-                    Frame(0.5f);
+                    GameFixture.Frame(m_game, 0.5f, Keys.Right);
+                    GameFixture.Frame(m_game, 0.5f);
                 }
                 Assert.Equal(mode, Convert.ToInt32(Field(builder, "m_buildMode")));
                 test(builder);
@@ -213,7 +203,7 @@ namespace ProjectB.Tests
                 // two vertices from the cursor: inside the full trigger's 16 units
                 int edge = Terrain.GetNearestI(cursor.X) - 2 + Terrain.GetNearestJ(cursor.Y) * Terrain.TERRAINVWIDTH;
                 terrain.Colors[edge] = Color.Magenta;
-                Frame(0.1f, Keys.Z);
+                GameFixture.Frame(m_game, 0.1f, Keys.Z);
                 Assert.NotEqual(Color.Magenta, terrain.Colors[edge]);
             });
         }
@@ -227,7 +217,7 @@ namespace ProjectB.Tests
                 Vector3 ahead = side.Direction;
                 for (int i = 0; i < 10; ++i)
                 {
-                    Frame(0.1f, Keys.K);
+                    GameFixture.Frame(m_game, 0.1f, Keys.K);
                 }
                 Assert.True(side.Direction.Z > 0.99f);
                 Assert.True(side.Direction.X * ahead.X + side.Direction.Y * ahead.Y > 0.0f);

@@ -31,10 +31,7 @@ namespace ProjectB.Tests
         /// </summary>
         private void Frame(float frameTime, params Keys[] keys)
         {
-            RunTime runTime = GameFixture.Step(frameTime);
-            runTime.RealFrameTime = frameTime;
-            m_game.Controller.Update(runTime, new KeyboardState(keys), new MouseState(), new GamePadState());
-            m_game.Scenarios.Update(runTime);
+            GameFixture.Frame(m_game, frameTime, keys);
         }
 
         /// <summary>

@@ -31,6 +31,17 @@ namespace ProjectB.Tests
         }
 
         /// <summary>
+        /// One game frame with the given keys down: input, then the scenes.
+        /// </summary>
+        public static void Frame(GameManager game, float frameTime, params Keys[] keys)
+        {
+            RunTime runTime = Step(frameTime);
+            runTime.RealFrameTime = frameTime;
+            game.Controller.Update(runTime, new KeyboardState(keys), new MouseState(), new GamePadState());
+            game.Scenarios.Update(runTime);
+        }
+
+        /// <summary>
         /// Feeds the Controller two frames with nothing held, so no button, stick or mouse
         /// movement is left from an earlier test.
         /// </summary>
