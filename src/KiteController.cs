@@ -187,13 +187,13 @@ namespace ProjectB
                 // While flapping, the target yaw grows with the horizontal stick, and the blend
                 // toward it is faster the further the stick is pushed. With the stick centred the
                 // blend is zero and the yaw only relaxes toward identity.
-                Quaternion rotateY = Quaternion.CreateFromAxisAngle(Vector3.UnitY, mouseLeft.X * ProjectB.KiteController.FormFrictionFace);
-                rotateY = Quaternion.Lerp(kite.RotY, rotateY, updateDelta * ProjectB.KiteController.FormFrictionFace * magX);
+                Quaternion rotateY = Quaternion.CreateFromAxisAngle(Vector3.UnitY, mouseLeft.X * 1.5f);
+                rotateY = Quaternion.Lerp(kite.RotY, rotateY, updateDelta * 1.5f * magX);
 
                 kite.RotY = Quaternion.Lerp(rotateY, Quaternion.Identity, updateDelta);
                 // Roll accumulates every step rather than being blended, so holding the stick
                 // keeps spinning the kite around Z.
-                float inclinationDegree = -mouseLeft.X * updateDelta * FormFrictionFace;
+                float inclinationDegree = -mouseLeft.X * updateDelta * 1.5f;
                 Quaternion rotateZ = Quaternion.CreateFromAxisAngle(Vector3.UnitZ, inclinationDegree * MathHelper.PiOver2);
                 kite.RotZ = Quaternion.Multiply(kite.RotZ, rotateZ);
 
@@ -204,7 +204,7 @@ namespace ProjectB
                 waggleFactor = MathUtil.Saturate(magY + magX);
 
                 Quaternion rotateX = Quaternion.CreateFromAxisAngle(Vector3.UnitX, -mouseLeft.Y * MathHelper.PiOver2 * 0.9f);
-                rotateX = Quaternion.Lerp(kite.RotX, rotateX, updateDelta * ProjectB.KiteController.FormFrictionFace * magY);
+                rotateX = Quaternion.Lerp(kite.RotX, rotateX, updateDelta * 1.5f * magY);
                 kite.RotX = Quaternion.Lerp(rotateX, Quaternion.Identity, updateDelta * 0.2f);
 
                 // Rotations compose as Z * (X * Y). Changing this order changes how pitch and yaw
@@ -230,24 +230,24 @@ namespace ProjectB
                 {
 
                     Quaternion rotateX = Quaternion.CreateFromAxisAngle(Vector3.UnitX, -mouseLeft.Y * MathHelper.PiOver2 * 0.9f);
-                    kite.RotX = Quaternion.Lerp(kite.RotX, rotateX, updateDelta * ProjectB.KiteController.FormFrictionFace * magY * 2.0f);
+                    kite.RotX = Quaternion.Lerp(kite.RotX, rotateX, updateDelta * 1.5f * magY * 2.0f);
                     kite.RotY = Quaternion.Lerp(kite.RotY, Quaternion.Identity, updateDelta * 4.0f);
 
                     float inclinationDegree = -mouseLeft.X * updateDelta;
-                    if(game.Controller.Pressed(ProjectB.Button.ShoulderL) == true)
+                    if(game.Controller.Pressed(Button.ShoulderL) == true)
                     {
                         inclinationDegree += updateDelta;
                     }
 
-                    if(game.Controller.Pressed(ProjectB.Button.ShoulderR) == true)
+                    if(game.Controller.Pressed(Button.ShoulderR) == true)
                     {
                         inclinationDegree -= updateDelta;
                     }
 
-                    Quaternion rotateZ = Quaternion.CreateFromAxisAngle(Vector3.UnitZ, inclinationDegree * ProjectB.KiteController.FormFrictionFace * 2.0f);
+                    Quaternion rotateZ = Quaternion.CreateFromAxisAngle(Vector3.UnitZ, inclinationDegree * 1.5f * 2.0f);
                     kite.RotZ = Quaternion.Multiply(kite.RotZ, rotateZ);
 
-                    Quaternion rotateY = Quaternion.CreateFromAxisAngle(Vector3.UnitY, mouseLeft.X * ProjectB.KiteController.FormFrictionFace );
+                    Quaternion rotateY = Quaternion.CreateFromAxisAngle(Vector3.UnitY, mouseLeft.X * 1.5f );
                     kite.RotY = Quaternion.Lerp(kite.RotY, rotateY, updateDelta * 4.0f );
                 }
                 Quaternion rotate = Quaternion.Multiply(kite.RotX, kite.RotY);
@@ -260,12 +260,10 @@ namespace ProjectB
             if (kite.Anchored == true)
             {
 
-                Vector3 kitePos = kite.Entity.Spatial.Position;
-
                 //Detach anchor
-                if (game.Controller.UseButtonClick(Button.B, ProjectB.KiteController.FormFrictionForward, true) == true ||
-                    game.Controller.UseButtonClick(Button.MouseRB, ProjectB.KiteController.FormFrictionForward, true) == true ||
-                    game.Controller.UseButtonClick(Button.X, ProjectB.KiteController.FormFrictionForward, true) == true)
+                if (game.Controller.UseButtonClick(Button.B, 0.05f, true) == true ||
+                    game.Controller.UseButtonClick(Button.MouseRB, 0.05f, true) == true ||
+                    game.Controller.UseButtonClick(Button.X, 0.05f, true) == true)
                 {
                     if (kite.AnchorInRange == true)
                     {
@@ -276,9 +274,9 @@ namespace ProjectB
 
                         // Line length is floored at MinAnchorDistance, so a mooring closer than 1
                         // unit still gets a 1-unit line.
-                        if (anchorInRangeDistance < ProjectB.KiteController.MinAnchorDistance)
+                        if (anchorInRangeDistance < MinAnchorDistance)
                         {
-                            anchorInRangeDistance = ProjectB.KiteController.MinAnchorDistance;
+                            anchorInRangeDistance = MinAnchorDistance;
                         }
 
                         kite.AnchorDistance = anchorInRangeDistance;
@@ -303,7 +301,7 @@ namespace ProjectB
                     // Reel speed scales with current length, with a floor of 0.5. At length 11 the
                     // factor is (11-1)/15 ≈ 0.67, so a full stick over one step changes the length
                     // by 8*(1/60)*0.67 ≈ 0.089.
-                    float exponentedDist = (kite.AnchorDistance - MinAnchorDistance) / ProjectB.KiteController.MaxAnchorDistance;
+                    float exponentedDist = (kite.AnchorDistance - MinAnchorDistance) / MaxAnchorDistance;
 
                     if (exponentedDist < 0.5f)
                     {
@@ -314,13 +312,13 @@ namespace ProjectB
 
                     // Reeled length always stays within MinAnchorDistance..MaxAnchorDistance, that
                     // is 1 to 15.
-                    if (anchorLen < ProjectB.KiteController.MinAnchorDistance)
+                    if (anchorLen < MinAnchorDistance)
                     {
-                        anchorLen = ProjectB.KiteController.MinAnchorDistance;
+                        anchorLen = MinAnchorDistance;
                     }
-                    else if (anchorLen > ProjectB.KiteController.MaxAnchorDistance)
+                    else if (anchorLen > MaxAnchorDistance)
                     {
-                        anchorLen = ProjectB.KiteController.MaxAnchorDistance;
+                        anchorLen = MaxAnchorDistance;
                     }
 
                     kite.AnchorDistance = anchorLen;
@@ -339,9 +337,9 @@ namespace ProjectB
 
                         float anchorInRangeDistance = kite.AnchorInRangeDistance;
 
-                        if (anchorInRangeDistance < ProjectB.KiteController.MinAnchorDistance)
+                        if (anchorInRangeDistance < MinAnchorDistance)
                         {
-                            anchorInRangeDistance = ProjectB.KiteController.MinAnchorDistance;
+                            anchorInRangeDistance = MinAnchorDistance;
                         }
 
                         kite.AnchorDistance = anchorInRangeDistance;
@@ -369,10 +367,10 @@ namespace ProjectB
             Vector3 dist = kitePos - anchorPos;
 
             Vector3 norm = dist;
-            float distLen = norm.LengthSquared();
+            float distLenSq = norm.LengthSquared();
 
-            // distLen is the squared distance and is compared against the squared line length
-            // further down. Normalizing a zero offset would give a non-number direction.
+            // The squared distance is compared against the squared line length further down.
+            // Normalizing a zero offset would give a non-number direction.
             norm.Normalize();
 
             wind = Vector3.Zero;
@@ -386,15 +384,14 @@ namespace ProjectB
                 Vector3 velNorm = vel;
                 velNorm.Normalize();
 
-                // isFlapping is true when the kite is not flapping, so the line goes taut only
-                // while the button is released.
-                bool isFlapping = !Flapping;
+                // The line goes taut only while the button is released.
+                bool notFlapping = !Flapping;
 
                 //Determine taut angle
                 Vector3 cross;
                 Vector3.Cross(ref norm, ref velNorm, out cross);
 
-                if (kite.Taut == false && isFlapping != false)
+                if (kite.Taut == false && notFlapping != false)
                 {
                     taut = true;
                     // When the line first goes taut, the winding direction is taken from the sign
@@ -409,10 +406,10 @@ namespace ProjectB
                     }
                     else
                     {
-                        kite.RotX = Quaternion.CreateFromAxisAngle(Vector3.UnitX, 3.1415927f);
+                        kite.RotX = Quaternion.CreateFromAxisAngle(Vector3.UnitX, MathHelper.Pi);
                     }
                 }
-                else if (isFlapping == true)
+                else if (notFlapping == true)
                 {
                     taut = true;
                 }
@@ -451,11 +448,9 @@ namespace ProjectB
 
                 windSine = windSine * 0.5f + 0.5f;
                 
-                float velLen = vel.Length();
                 if(Flapping == true)
                 {
-                    Vector3 mooringWind = cross * velLen;
-                    wind.Z = MaxStartAnchorDistance;
+                    wind.Z = 10.0f;
                 }
                 else
                 {
@@ -475,7 +470,7 @@ namespace ProjectB
 
                 // The position is pulled back only when the line is at or past full length and the
                 // kite is moving outward. Inside the circle the kite moves freely.
-                if (Vector3.Dot(newDist, velNorm) > 0 && distLen >= kite.AnchorDistance * kite.AnchorDistance)
+                if (Vector3.Dot(newDist, velNorm) > 0 && distLenSq >= kite.AnchorDistance * kite.AnchorDistance)
                 {
                     if(Flapping == true)
                     {
@@ -494,7 +489,7 @@ namespace ProjectB
                     Vector3 anchorDestination = newDist * kite.AnchorDistance + anchorPos;
                     // The kite eases toward the line-length point at a rate of 10 per second, so
                     // one 1/60 step covers about 1/6 of the gap.
-                    kitePos = Vector3.Lerp(kitePos, anchorDestination, frameTime * MaxStartAnchorDistance);
+                    kitePos = Vector3.Lerp(kitePos, anchorDestination, frameTime * 10.0f);
                     kite.Entity.Spatial.Position = kitePos;
                 }
             }
@@ -518,7 +513,6 @@ namespace ProjectB
             }
             else
             {
-                Vector3 anchorPos = world.Moorings.Anchors[kite.AnchorIndex].Position;
                 UpdateMooringPhysics(world, kite, out mooringWind, updateDelta);
             }
 
@@ -527,7 +521,6 @@ namespace ProjectB
             Vector3 posForward = Vector3.Transform(Vector3.UnitZ, kite.Entity.Spatial.Rotation);
             Vector3 posUp = Vector3.Transform(Vector3.UnitY, kite.Entity.Spatial.Rotation);
             Vector3 velNorm = kite.Velocity;
-            float speed = kite.Velocity.LengthSquared();
 
             if (kite.Velocity.LengthSquared() > 0)
             {
@@ -540,9 +533,9 @@ namespace ProjectB
             groundHeight = world.Terrain.GetSmoothHeight(kitePos);
             // The terrain height is raised to at least 10. Look-ahead height and normal are
             // sampled only above that floor, otherwise the normal stays straight up.
-            if (groundHeight < ProjectB.KiteController.MaxStartAnchorDistance )
+            if (groundHeight < 10.0f)
             {
-                groundHeight = ProjectB.KiteController.MaxStartAnchorDistance;
+                groundHeight = 10.0f;
             }
             else
             {
@@ -550,14 +543,14 @@ namespace ProjectB
                 float lookAheadGroundHeight = world.Terrain.GetSmoothHeight(lookAheadPos);
                 if (lookAheadGroundHeight > groundHeight)
                 {
-                    groundHeight = world.Terrain.GetSmoothHeight(lookAheadPos);
+                    groundHeight = lookAheadGroundHeight;
                 }
 
                 terrainNormal = world.Terrain.GetSmoothNormal(lookAheadPos);
             }
 
             // A 0.1 clearance is added above the ground.
-            groundHeight += ProjectB.KiteController.FormFrictionSide;
+            groundHeight += 0.1f;
 
 
             float drag = 1.0f;
@@ -590,13 +583,13 @@ namespace ProjectB
                     flapPowerFactor = (maxHeight - kiteHeight) / maxHeight;
                     flapPowerFactor = flapPowerFactor * flapDotFactor;
 
-                    if(flapPowerFactor < ProjectB.KiteController.FormFrictionSide)
+                    if(flapPowerFactor < 0.1f)
                     {
-                        flapPowerFactor = ProjectB.KiteController.FormFrictionSide;
+                        flapPowerFactor = 0.1f;
                     }
                 }
 
-                accelPower += posUp * kite.MaxVelocity * (1.0f + waggleFactor * ProjectB.KiteController.FormFrictionFace) * flapPowerFactor;
+                accelPower += posUp * kite.MaxVelocity * (1.0f + waggleFactor * 1.5f) * flapPowerFactor;
 
                 //Adjust direction to where its pointed
 
@@ -611,7 +604,7 @@ namespace ProjectB
             {
                 //Rotate towards Eye Line
                 Vector3 eyeLine = accelPower;
-                if (eyeLine.LengthSquared() > ProjectB.KiteController.FormFrictionSide)
+                if (eyeLine.LengthSquared() > 0.1f)
                 {
                     eyeLine.Normalize();
 
@@ -714,9 +707,9 @@ namespace ProjectB
                     forwardDotNonNeg = -forwardDotNonNeg;
                 }
 
-                float updwardDot = Vector3.Dot(posUp, accelNormal);
+                float upwardDot = Vector3.Dot(posUp, accelNormal);
 
-                float upDotNonNegative = updwardDot;
+                float upDotNonNegative = upwardDot;
 
                 bool upNeg = upDotNonNegative < 0.0;
                 float wayUp = 1.0f;
@@ -734,10 +727,9 @@ namespace ProjectB
                     wayUp = 1.25f;
                 }
 
-                // This uses the project's MathUtil.Lerp, which appears to take the blend factor
-                // first, as in the acceleration update below.
-                float forwardFriction = MathUtil.Lerp(upDotNonNegative, 0.0f, ProjectB.KiteController.FormFrictionForward);
-                float sideFriction = MathUtil.Lerp(forwardDotNonNeg, ProjectB.KiteController.FormFrictionForward, ProjectB.KiteController.FormFrictionFace);
+                // MathUtil.Lerp takes the blend factor first, as in the acceleration update below.
+                float forwardFriction = MathUtil.Lerp(upDotNonNegative, 0.0f, FormFrictionForward);
+                float sideFriction = MathUtil.Lerp(forwardDotNonNeg, FormFrictionForward, FormFrictionFace);
 
                 Vector3 friction = posForward * sideFriction * wayForward;
                 friction = friction + posUp * forwardFriction * wayUp;
@@ -748,7 +740,7 @@ namespace ProjectB
                 friction = friction + levelFriction * upForwardPower;
 
                 // The form force grows with the square of the net force magnitude.
-                Vector3 externalForce = friction * windSpeed * windSpeed * ProjectB.KiteController.FormFrictionSide;
+                Vector3 externalForce = friction * windSpeed * windSpeed * FormFrictionSide;
                 kite.Velocity += externalForce * updateDelta;
 
                 //Rotate into horizontal plane
@@ -772,28 +764,23 @@ namespace ProjectB
                             }
                         }
 
-                        Vector3 newKiteWind = windVelocity;
                         float storedWindLength = windVelocity.Length();
 
                         if (storedWindLength > 0.01f)
                         {
                             if (flapping == true)
                             {
-                                storedWindLength *= ProjectB.KiteController.FormFrictionSide;
+                                storedWindLength *= 0.1f;
                             }
-
-                            newKiteWind.Normalize();
 
                             // The blend rate toward the wind is capped at 10 per second, and
                             // reduced to a tenth while flapping.
-                            if(storedWindLength > MaxStartAnchorDistance)
+                            if(storedWindLength > 10.0f)
                             {
-                                storedWindLength = MaxStartAnchorDistance;
+                                storedWindLength = 10.0f;
                             }
 
-                            Vector3 newKitePow = Vector3.Lerp(kite.Velocity, windVelocity, updateDelta * storedWindLength);
-
-                            kite.Velocity = newKitePow;
+                            kite.Velocity = Vector3.Lerp(kite.Velocity, windVelocity, updateDelta * storedWindLength);
                         }
                     }
                 }
@@ -844,7 +831,7 @@ namespace ProjectB
                         kite.Velocity *= storedClampHeight;
                     }
                 }
-                kite.Acceleration.Z = ProjectB.KiteController.FormFrictionSide;
+                kite.Acceleration.Z = 0.1f;
             }
             else
             {
