@@ -160,7 +160,7 @@ namespace ProjectB
             m_camera = new Camera();
             m_camera.Position = new Vector3(30f, 10f, 30f);
             m_lastCamPos = new Vector3();
-            m_camera.Far = SunScale2;
+            m_camera.Far = 1250f;
             m_cameraLastRotation = Quaternion.Identity;
             m_lastSuggestedDir = new Vector3();
             m_lastFov = MINFOV;
@@ -267,8 +267,8 @@ namespace ProjectB
             UpdateMovementEnvironmentParticles(m_world.Particles, m_world.Kite.Entity.Spatial, m_world.Kite.Velocity, m_kiteParticleEnvSpatial, KiteController.Flapping, m_world.Terrain, runTime.FrameTime, ref m_kiteParticleUpdateTime);
             UpdateMovementEnvironmentParticles(m_world.Particles, m_world.Bird.Entity.Spatial, m_world.Bird.Velocity, m_birdParticleEnvSpatial, true, m_world.Terrain, runTime.FrameTime, ref m_birdParticleUpdateTime);
 
-            Vector3 distPosition = m_world.Kite.Entity.Spatial.Position;
-            m_world.MetricData.FlyMeters += (distPosition - prevPosition).Length();
+            Vector3 kitePosition = m_world.Kite.Entity.Spatial.Position;
+            m_world.MetricData.FlyMeters += (kitePosition - prevPosition).Length();
 
             // update wind
             m_world.Gates.Update(m_world.Particles, m_camera.Position, runTime);
@@ -277,7 +277,6 @@ namespace ProjectB
             // Update anchor particles
             m_world.Moorings.UpdateClosestParticles(m_world.Particles, m_camera.Position, runTime);
 
-            Vector3 kitePosition = distPosition;
             m_world.Bird.Update(m_world, baseRunTime, kitePosition, m_world.Kite.Velocity.Length(), m_camera.Direction, m_world.GuideTargets.GetBestTarget(kitePosition, m_world.Gates.CleanseLevel), true);
             float timeScaleEnv = 1f;
 
@@ -333,8 +332,7 @@ namespace ProjectB
                     // and the scale is SmoothStep(0.3, 1, 0.8), about 0.9.
                     float moveTime = MathUtil.Max(closestGateDist, veloTime);
                     timeScaleEnv = MathUtil.Min(timeScaleEnv, MathHelper.SmoothStep(0.3f, 1f, moveTime));
-                    float taintDist = (1f - closestGateDist);
-                    m_taintScale = taintDist;
+                    m_taintScale = 1f - closestGateDist;
                 }
             }
 
@@ -436,7 +434,7 @@ namespace ProjectB
 
             // Adds a small random spin, up to 10 degrees per second about Z, to the halo sun so it
             // flickers.
-            m_skySun2.Spatial.Rotation = Quaternion.Multiply(Quaternion.CreateFromAxisAngle(Vector3.UnitZ, MathUtil.Rand(0f, runTime.FrameTime * 10f) * FREELOOKMINTILT), m_skySun2.Spatial.Rotation);
+            m_skySun2.Spatial.Rotation = Quaternion.Multiply(Quaternion.CreateFromAxisAngle(Vector3.UnitZ, MathHelper.ToRadians(MathUtil.Rand(0f, runTime.FrameTime * 10f))), m_skySun2.Spatial.Rotation);
             Vector3 sun2Dir = m_skySun2.Spatial.Position;
             sun2Dir.Normalize();
             // The dot product is squared and mapped to the range 0.5 to 1. The halo is at its
@@ -531,8 +529,8 @@ namespace ProjectB
                 particleEnvPos.Z = terrainZ;
                 particleSpatial.Position = particleEnvPos;
                 particleSpatial.Rotation = Quaternion.Identity;
-                // MinCameraHeight (0.2) is reused here as the time between spawns, in seconds.
-                if (updateTime > MinCameraHeight)
+                // 0.2 seconds between spawns.
+                if (updateTime > 0.2f)
                 {
                     distZ = kitePos.Z - terrainZ;
                     if (distZ < 0f)
@@ -546,7 +544,7 @@ namespace ProjectB
                     // Alpha falls off with the cube of height and grows with speed, capped at 10.
                     // For example, at height 1 and speed 10: 0.5³ × 1 = 0.125.
                     float distScaledVal = (1f - (distZ * 0.5f));
-                    float distAlpha = distScaledVal * distScaledVal * distScaledVal * (speed * ThrustRate);
+                    float distAlpha = distScaledVal * distScaledVal * distScaledVal * (speed * 0.1f);
                     updateTime = 0f;
 
                     if (water)
@@ -567,7 +565,7 @@ namespace ProjectB
 
         private void UpdateThirdPersonCamera(float frameTime)
         {
-            if (Game.Controller.UseButton(ButtonZoomClickStick, MinCameraHeight))
+            if (Game.Controller.UseButton(ButtonZoomClickStick, 0.2f))
             {
                 // Each click steps the zoom down by one third and wraps from below zero back to 1.
                 // The result is snapped to thirds.
@@ -886,8 +884,8 @@ namespace ProjectB
             float dirY = analogL.Y * analogL.Y;
             // Movement acceleration grows with the stick deflection to the fourth power and is
             // clamped between 10 and 250 × deflection². This gives fine control near the center.
-            float leftAccelX = dirX * dirX * MINFOV * frameTime;
-            float leftAccelY = dirY * dirY * MINFOV * frameTime;
+            float leftAccelX = dirX * dirX * 50f * frameTime;
+            float leftAccelY = dirY * dirY * 50f * frameTime;
 
             m_mapMoveAccel.X = MathUtil.Clamp(m_mapMoveAccel.X + leftAccelX, 10f, 250f * dirX);
             m_mapMoveAccel.Y = MathUtil.Clamp(m_mapMoveAccel.Y + leftAccelY, 10f, 250f * dirY);
@@ -910,10 +908,10 @@ namespace ProjectB
                 m_tiltAngle = tiltAngle;
             }
 
-            float cosTilt = (float)Math.Cos((double)tiltAngle);
-            float sinTilt = (float)Math.Sin((double)tiltAngle);
-            float sinPan = (float)Math.Sin((double)m_panAngle);
-            float cosPan = (float)Math.Cos((double)m_panAngle);
+            float cosTilt = (float)Math.Cos(tiltAngle);
+            float sinTilt = (float)Math.Sin(tiltAngle);
+            float sinPan = (float)Math.Sin(m_panAngle);
+            float cosPan = (float)Math.Cos(m_panAngle);
             // Spherical to direction: tilt is measured from +Z and pan from +Y around Z.
             Vector3 lookDirection = new Vector3{ X = sinPan * sinTilt, Y = cosPan * sinTilt, Z = cosTilt };
             lookDirection.Normalize();
