@@ -238,9 +238,9 @@ namespace ProjectB
                         texture = new Handle<Texture2D>("ui_bldr_longsign");
                         // Cells are spaced 1.1 times the icon size, so with a scale of 0.05625 by
                         // 0.1 the X steps are 0.0619 and the Y steps 0.11.
-                        Vector2 Position = new Vector2(0.125f + offsetX, 0.35f + offsetY);
-                        BadgePositions[i, j] = Position;
-                        sprite = new ScreenSprite(texture, Position, BadgeIconScale, 0.5f);
+                        Vector2 position = new Vector2(0.125f + offsetX, 0.35f + offsetY);
+                        BadgePositions[i, j] = position;
+                        sprite = new ScreenSprite(texture, position, BadgeIconScale, 0.5f);
                         m_badgeSprites[i, j] = sprite;
                         m_screenSprites[(int)Mode.Badges].Add(sprite);
 
@@ -371,9 +371,9 @@ namespace ProjectB
                 }
             }
 
-            int rowCount = triggerCount / 5;
-            int bottomColumns = triggerCount - rowCount * 5;
-            m_badgeBottomColumns = (bottomColumns > 0) ? bottomColumns : 5;
+            int rowCount = triggerCount / BadgeRowCount;
+            int bottomColumns = triggerCount - rowCount * BadgeRowCount;
+            m_badgeBottomColumns = (bottomColumns > 0) ? bottomColumns : BadgeRowCount;
             if (bottomColumns > 0)
             {
                 rowCount++;
@@ -420,7 +420,7 @@ namespace ProjectB
                 // Wraps to column 1 past the end of the row, or past the last badge on a short
                 // last row.
                 if (((m_badgeRowCount == m_badgeSelectedRow) && (m_badgeBottomColumns < col))
-                    || (col > 5))
+                    || (col > BadgeRowCount))
                 {
                     col = 1;
                 }
@@ -438,7 +438,7 @@ namespace ProjectB
                     }
                     else
                     {
-                        col = 5;
+                        col = BadgeRowCount;
                     }
                 }
                 m_badgeSelectedColumn = col;
@@ -467,11 +467,10 @@ namespace ProjectB
             
 
             // Uses row count, etc. to figure things out.
-            int selectedIndex = (m_badgeSelectedColumn - 1) + ((m_badgeSelectedRow - 1) * 5);
+            int selectedIndex = (m_badgeSelectedColumn - 1) + ((m_badgeSelectedRow - 1) * BadgeRowCount);
             m_badgeSelectedIndex = selectedIndex;
 
             // Update the badge position on the status bar graphic.
-            int visibleStartPrevious = m_badgeRowVisibleStart;
             // Scrolls to keep the selected row third from the top; it never goes below 1.
             int visibleStartAll = m_badgeSelectedRow - 2;
             if (visibleStartAll < 1)
@@ -502,7 +501,7 @@ namespace ProjectB
             if (totalBadges > 0)
             {
                 // Create a list of the icons combining the earned and unearned.
-                int setStart = (m_badgeRowVisibleStart - 1) * 5;
+                int setStart = (m_badgeRowVisibleStart - 1) * BadgeRowCount;
                 int setIndex = setStart;
 
                 
@@ -773,9 +772,9 @@ namespace ProjectB
             lineNumber++;
 
             sbCol1.AppendLine("Traveled:");
-            // The int cast covers only FlyMeters; the result is then divided by 100 and scaled by
-            // BadgeIconSize (0.1) as a float.
-            sbCol2.AppendLine((int)world.MetricData.FlyMeters / 100 * BadgeIconSize + " km");
+            // The int cast covers only FlyMeters; whole hundreds of metres are then shown as tenths
+            // of a km.
+            sbCol2.AppendLine((int)world.MetricData.FlyMeters / 100 * 0.1f + " km");
             lineNumber++;
 
             sbCol1.AppendLine("Gates Cleansed:");
