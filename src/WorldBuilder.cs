@@ -37,7 +37,7 @@ namespace ProjectB
         const float CameraOverDistance = 150.0f;
         const float FarDistance = 800.0f;
 
-        const float m_sunDistance = 100000.0f;
+        const float SunDistance = 100000.0f;
 
         const float MountainHeight = 200.0f;
         const float WaterHeight = 10.0f;
@@ -201,7 +201,7 @@ namespace ProjectB
             // Starting ortho height follows the zoom formula: 4 * (29 * 0.5 + 1) = 62 world units.
             m_cameraOver.OrthographicHeight = OrthoScale * (MaxZoom*m_zoom+1.0f);
             m_cameraOver.Position = new Vector3(0.0f);
-            m_cameraSide.Position = new Vector3(30.0f, WaterHeight, 0.0f);
+            m_cameraSide.Position = new Vector3(30.0f, 10.0f, 0.0f);
 
             m_cameraOver.Viewport = SmallWindow;
             m_cameraSide.Viewport = LargeWindow;
@@ -222,7 +222,7 @@ namespace ProjectB
             // Lighting
             //
 
-            m_sun = new Light(new Vector3(m_sunDistance, 0.0f, m_sunDistance), m_sunDistance);
+            m_sun = new Light(new Vector3(SunDistance, 0.0f, SunDistance), SunDistance);
             m_sunRotation = 0.0f;
             m_skyColor = new Vector4(0.9f, 0.9f, 1.0f, 0.8f);
             m_water = new PropEntity(new Handle<Prop>("prp_water"), game);
@@ -428,7 +428,6 @@ namespace ProjectB
             Vector2 padL = Game.Controller.AnalogL;
             Vector2 deltaL = Game.Controller.AnalogDeltaL;
 
-            float r2 = padL.LengthSquared();
             float r2x = padL.X * padL.X;
             float r2y = padL.Y * padL.Y;
 
@@ -600,7 +599,6 @@ namespace ProjectB
             Vector2 padL = Game.Controller.AnalogL;
             Vector2 deltaL = Game.Controller.AnalogDeltaL;
 
-            float r2 = padL.LengthSquared();
             float r2x = padL.X * padL.X;
             float r2y = padL.Y * padL.Y;
 
@@ -685,7 +683,7 @@ namespace ProjectB
                 Game.Controller.UseButton(ButtonPropPrev, .15f) ||
                 Game.Controller.UseButton(ButtonPropPrev, .1f) ||
                 Game.Controller.UseButton(ButtonPropPrev, .05f) ||
-                Game.Controller.UseButton(ButtonPropPrev, MINTILT) ||
+                Game.Controller.UseButton(ButtonPropPrev, 0.01f) ||
                 Game.Controller.UseButton(ButtonPropPrev, 0.0f))
             {
                 Game.Controller.VibrateButtonUse();
@@ -697,7 +695,7 @@ namespace ProjectB
                 Game.Controller.UseButton(ButtonPropNext, .15f) ||
                 Game.Controller.UseButton(ButtonPropNext, .1f) ||
                 Game.Controller.UseButton(ButtonPropNext, .05f) ||
-                Game.Controller.UseButton(ButtonPropNext, MINTILT) ||
+                Game.Controller.UseButton(ButtonPropNext, 0.01f) ||
                 Game.Controller.UseButton(ButtonPropNext, 0.0f))
             {
                 Game.Controller.VibrateButtonUse();
@@ -952,13 +950,12 @@ namespace ProjectB
             {
                 Game.Controller.VibrateButtonUse();
 
-                // Palette cycles through indices 0..4, wrapping at both ends. These bounds assume
-                // five paintable entries.
+                // Palette cycles through the entries before MAX, wrapping at both ends.
                 int current = (int)m_terrainPaletteSelect;
                 --current;
                 if (current < 0)
                 {
-                    current = 4;
+                    current = (int)Terrain.TerrainPalette.MAX - 1;
                 }
 
 				Terrain.TerrainPalette selection = (Terrain.TerrainPalette)current;
@@ -972,7 +969,7 @@ namespace ProjectB
 
                 int current = (int)m_terrainPaletteSelect;
                 ++current;
-                if (current >= 5)
+                if (current >= (int)Terrain.TerrainPalette.MAX)
                 {
                     current = 0;
                 }
@@ -989,22 +986,22 @@ namespace ProjectB
                 VibrateApplyAction(Game.Controller.TriggerR * 0.2f);
 
                 // paint color
-                const float pr = 16.0f;
-                // Strength rises with the square of the trigger. Half trigger gives 0.25 * 16 = 4;
-                // full trigger gives 16.
-                float floatstrength = Game.Controller.TriggerR * Game.Controller.TriggerR * pr;
+                const float maxRadius = 16.0f;
+                // The brush radius rises with the square of the trigger. Half trigger gives 0.25 *
+                // 16 = 4; full trigger gives 16.
+                float radius = Game.Controller.TriggerR * Game.Controller.TriggerR * maxRadius;
 
-                // Cap scales with the trigger's delta (its press times the frame time) and how far
-                // it is pressed.
-                float floatMaxStrength = Game.Controller.TriggerDeltaR * 4.0f;
-                floatMaxStrength *= Game.Controller.TriggerR;
+                // Intensity scales with the trigger's delta (its press times the frame time) and
+                // how far it is pressed.
+                float intensity = Game.Controller.TriggerDeltaR * 4.0f;
+                intensity *= Game.Controller.TriggerR;
 
                 m_world.Terrain.PaintColor(
                     m_terrainPaletteSelect,
                     m_mapPosition.X, m_mapPosition.Y,
-                    floatstrength,
+                    radius,
                     0,
-                    floatMaxStrength);
+                    intensity);
 
                 updateMesh = true;
 
@@ -1041,12 +1038,12 @@ namespace ProjectB
                 VibrateApplyAction(Game.Controller.TriggerL * 0.2f);
 
                 // paint color
-                const float pr = 16.0f;
-                float floatstrength = Game.Controller.TriggerL * pr;
+                const float maxRadius = 16.0f;
+                float radius = Game.Controller.TriggerL * maxRadius;
                 
                 m_world.Terrain.AutoColor(
                     m_mapPosition.X, m_mapPosition.Y,
-                    floatstrength,
+                    radius,
                     0);
 
                 updateMesh = true;
@@ -1228,7 +1225,7 @@ namespace ProjectB
             renderer.FlushMeshSetup(m_cameraOver, false);
             // Overhead fog distance is the far plane times 10, which pushes fog well beyond the
             // visible range from above.
-            renderer.FogDistance = m_cameraOver.Far * WaterHeight;
+            renderer.FogDistance = m_cameraOver.Far * 10.0f;
             renderer.Push(m_world.PropWorld.PropEntities, m_cameraOver);
             switch (BuilderMode)
             {
