@@ -126,9 +126,9 @@ namespace ProjectB
 		}
 
 
-		public void AddMessage(string str1)
+		public void AddMessage(string firstLine)
 		{
-			AddMessage(str1, null);
+			AddMessage(firstLine, null);
 		}
 
 
@@ -136,13 +136,13 @@ namespace ProjectB
 		/// Default display time of 5 seconds, so a message stays fully opaque for 3 seconds and
 		/// then fades for 2.
 		/// </summary>
-		public void  AddMessage(string str1, string str2)
+		public void  AddMessage(string firstLine, string secondLine)
 		{
-			AddMessage(str1, str2, 5.0f, FontColor);
+			AddMessage(firstLine, secondLine, 5.0f, FontColor);
 		}
 
 
-		public void AddMessage(string str1, string str2, float time, Vector3 color)
+		public void AddMessage(string firstLine, string secondLine, float time, Vector3 color)
 		{
 			// Any slot with less than 1000 seconds left beats the starting value. An inactive
 			// slot's time is at or below zero, so free slots are taken before live ones.
@@ -163,13 +163,13 @@ namespace ProjectB
 
 			// A second line switches to the taller scale. The text buffer is cleared and refilled
 			// in place rather than replaced.
-			if (str2 != null)
+			if (secondLine != null)
 			{
 				screenMessage.Text.Scale = DoubleLineScale * m_scale;
 				StringBuilder txt = screenMessage.Text.Text;
 				txt.Length = 0;
-				txt.AppendLine(str1);
-				txt.Append(str2);
+				txt.AppendLine(firstLine);
+				txt.Append(secondLine);
 				screenMessage.TwoLines = true;
 			}
 			else
@@ -177,7 +177,7 @@ namespace ProjectB
 				screenMessage.Text.Scale = SingleLineScale * m_scale;
 				StringBuilder txt = screenMessage.Text.Text;
 				txt.Length = 0;
-				txt.Append(str1);
+				txt.Append(firstLine);
 				screenMessage.TwoLines = false;
 			}
 		}
@@ -193,12 +193,12 @@ namespace ProjectB
 
 			for (int i = 0; i < numScreenMessages; i++)
 			{
-				Message Message = m_screenMessages[i];
-				if (Message.Active)
+				Message message = m_screenMessages[i];
+				if (message.Active)
 				{
 					// Alpha example: with 1.0 s left, the alpha is 1.0 * 0.5 = 0.5, so the message
 					// is half transparent.
-					float remainingTime = Message.Time - frameTime;
+					float remainingTime = message.Time - frameTime;
 					if (remainingTime > 0.0f)
 					{
 						float alpha = remainingTime * MaxFadeTimeInv;
@@ -207,18 +207,18 @@ namespace ProjectB
 							alpha = 1.0f;
 						}
 
-						Message.Time = remainingTime;
-						Color fg = new Color(Message.Color.X, Message.Color.Y, Message.Color.Z, alpha);
+						message.Time = remainingTime;
+						Color fg = new Color(message.Color.X, message.Color.Y, message.Color.Z, alpha);
 						Color bg = new Color(1.0f, 1.0f, 1.0f, alpha);
-						Message.Text.Tint = fg;
-						Message.Sprite.Tint = bg;
+						message.Text.Tint = fg;
+						message.Sprite.Tint = bg;
 
-						m_activeMessageList.Add(Message);
+						m_activeMessageList.Add(message);
 					}
 					else
 					{
-						Message.Active = false;
-						Message.Time = 0.0f;
+						message.Active = false;
+						message.Time = 0.0f;
 					}
 				}
 			}
@@ -230,7 +230,7 @@ namespace ProjectB
 
 			if (numScreenMessages > 0)
 			{
-				Message Message = m_activeMessageList[0];
+				Message message = m_activeMessageList[0];
 				float scrollTime = m_scrollTime - frameTime;
 				float scrollAmt = 1.0f;
 				if (m_scrolling)
@@ -238,7 +238,7 @@ namespace ProjectB
 					// Scrolling stops once the scroll timer runs out, or when the top message has
 					// more time left than the timer plus the margin, which means a different
 					// message is now on top.
-					if ((scrollTime < 0.0f) || ((Message.Time - Margin) > scrollTime))
+					if ((scrollTime < 0.0f) || ((message.Time - 0.1f) > scrollTime))
 					{
 						/*Stopped Scrolling since it has been to long*/
 						m_scrolling = false;
@@ -255,12 +255,12 @@ namespace ProjectB
 				{
 					// The lower limit of 0.01 keeps 1 / Time from blowing up when the scroll
 					// starts.
-					if ((Message.Time <= MaxFadeTime) && (Message.Time > 0.01f ))
+					if ((message.Time <= MaxFadeTime) && (message.Time > 0.01f ))
 					{
 						/*Begin Scrolling since this one is fading out*/
 						m_scrolling = true;
-						m_scrollTime = Message.Time;
-						m_scrollTimeInv = 1.0f / Message.Time;
+						m_scrollTime = message.Time;
+						m_scrollTimeInv = 1.0f / message.Time;
 					}
 				}
 				float xPosAmt;
@@ -274,31 +274,31 @@ namespace ProjectB
 					// bar starts at 0.9 - 0.4 = 0.5.
 					xPosAmt = 0.9f - (MessageBarLength * m_scale);
 				}
-				Vector2 DoubleLineScaleA = DoubleLineScale * m_scale;
-				Vector2 SingleLineScaleA = SingleLineScale * m_scale;
+				Vector2 doubleLineScale = DoubleLineScale * m_scale;
+				Vector2 singleLineScale = SingleLineScale * m_scale;
 
 				float doubleHeight = DoubleLineScale.Y * m_scale + Margin * 0.1f;
 				float singleHeight = SingleLineScale.Y * m_scale + Margin * 0.1f;
-				Vector2 MessageBarMiddle = this.MessageBarMiddle * m_scale;
-				Vector2 MessageBarMiddleSingle = MessageBarMiddle;
+				Vector2 messageBarMiddle = MessageBarMiddle * m_scale;
+				Vector2 messageBarMiddleSingle = messageBarMiddle;
 				// A single-line bar is half as tall, so the text is centred at half the vertical
 				// middle offset.
-				MessageBarMiddleSingle.Y *= 0.5f;
+				messageBarMiddleSingle.Y *= 0.5f;
 				Vector2 pos = new Vector2(xPosAmt, doubleHeight * scrollAmt);
 				for (int j = 0; j < numScreenMessages; j++)
 				{
-					Message = m_activeMessageList[j];
-					Message.Sprite.Position = pos;
-					if (Message.TwoLines)
+					message = m_activeMessageList[j];
+					message.Sprite.Position = pos;
+					if (message.TwoLines)
 					{
-						Message.Text.Position = pos + MessageBarMiddle;
-						Message.Sprite.Scale = DoubleLineScaleA;
+						message.Text.Position = pos + messageBarMiddle;
+						message.Sprite.Scale = doubleLineScale;
 						pos.Y += doubleHeight;
 					}
 					else
 					{
-						Message.Text.Position = pos + MessageBarMiddleSingle;
-						Message.Sprite.Scale = SingleLineScaleA;
+						message.Text.Position = pos + messageBarMiddleSingle;
+						message.Sprite.Scale = singleLineScale;
 						pos.Y += singleHeight;
 					}
 				}
@@ -311,12 +311,12 @@ namespace ProjectB
 			int num = m_activeMessageList.Count;
 			for (int i = 0; i < num; i++)
 			{
-				Message Message = m_activeMessageList[i];
+				Message message = m_activeMessageList[i];
 				if (m_showBackground)
 				{
-					renderer.Push(Message.Sprite);
+					renderer.Push(message.Sprite);
 				}
-				renderer.Push(Message.Text);
+				renderer.Push(message.Text);
 			}
 			renderer.FlushSprites();
 		}
