@@ -51,7 +51,7 @@ namespace ProjectB
             }
             // Only the main menu is built up front; the other scene slots stay null until first
             // requested.
-            m_scenarios[3] = new MenuScreen(game);
+            m_scenarios[(int)Scene.MainMenu] = new MenuScreen(game);
 
             // start at the main menu scene
             RequestScene(Scene.MainMenu, new RunTime());
@@ -60,8 +60,8 @@ namespace ProjectB
             // right side
             MessageOverlayRight = new MessageOverlay(game, false, 0.75f, false);
             MessageOverlayLeft = new MessageOverlay(game, true, 0.75f, false);
-            m_scenarios[4] = MessageOverlayRight;
-            m_scenarios[5] = MessageOverlayLeft;
+            m_scenarios[(int)Scene.MessageOverlay] = MessageOverlayRight;
+            m_scenarios[(int)Scene.MessageOverlay2] = MessageOverlayLeft;
             // hidden and paused
             PauseHidden(Scene.MessageOverlay, false, false);
             PauseHidden(Scene.MessageOverlay2, false, false);
@@ -105,19 +105,19 @@ namespace ProjectB
             switch (scene)
             {
                 case Scene.WorldBuilder:
-                    m_scenarios[1] = new WorldBuilder(m_game, m_world);
+                    m_scenarios[(int)Scene.WorldBuilder] = new WorldBuilder(m_game, m_world);
                     break;
 
                 case Scene.Game:
-                    m_scenarios[0] = new FlyMode(m_game, m_world);
+                    m_scenarios[(int)Scene.Game] = new FlyMode(m_game, m_world);
                     break;
 
                 case Scene.GameOverlay:
-                    m_scenarios[2] = new GameOverlay(m_game, m_world);
+                    m_scenarios[(int)Scene.GameOverlay] = new GameOverlay(m_game, m_world);
                     break;
 
                 case Scene.DebugOverlay:
-                    m_scenarios[6] = new DebugOverlay(m_game);
+                    m_scenarios[(int)Scene.DebugOverlay] = new DebugOverlay(m_game);
                     break;
             }
         }
@@ -219,7 +219,7 @@ namespace ProjectB
             // Tab, or Back held while Start is used, shows the debug overlay only while held; it
             // is paused and hidden again on any frame without input.
             debugOverlay |= Game.Controller.Pressed(Button.Back) && Game.Controller.UseButton(Button.Start, 0.0f);
-            if (debugOverlay && m_scenarios[6] == null)
+            if (debugOverlay && m_scenarios[(int)Scene.DebugOverlay] == null)
             {
                 InitializeScene(Scene.DebugOverlay);
             }
@@ -302,12 +302,12 @@ namespace ProjectB
         public void ActivateOverlay(RunTime runTime)
         {
             // Built lazily the first time the overlay opens.
-            if (m_scenarios[2] == null)
+            if (m_scenarios[(int)Scene.GameOverlay] == null)
             {
                 InitializeScene(Scene.GameOverlay);
             }
 
-            m_scenarios[2].SwitchModeStart(runTime);
+            m_scenarios[(int)Scene.GameOverlay].SwitchModeStart(runTime);
             PauseHidden(Scene.GameOverlay, false, false);
             m_activateGameOverlay = true;
 
@@ -319,7 +319,7 @@ namespace ProjectB
         {
             // Assumes the overlay slot was built; it is only reached after ActivateOverlay has set
             // the flag.
-            m_scenarios[2].SwitchModeEnd(runTime);
+            m_scenarios[(int)Scene.GameOverlay].SwitchModeEnd(runTime);
             m_activateGameOverlay = false;
             PauseHidden(Scene.GameOverlay, true, true);
 
