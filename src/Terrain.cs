@@ -56,7 +56,7 @@ namespace ProjectB
 		private const float HEIGHTDELTA = TERRAINSCALE * 4;
         private const float HEIGHTDELTAINV = 1.0f / HEIGHTDELTA;
         public const int MAXALTERDISTANCE = 16;
-        public const float MAXALTERDISTANCEF = (float)MAXALTERDISTANCE * TERRAINSCALE;
+        public const float MAXALTERDISTANCEF = MAXALTERDISTANCE * TERRAINSCALE;
         
         public const float MAXHEIGHT = 512.0f;
         private const float STARTHEIGHT = 12;
@@ -93,8 +93,8 @@ namespace ProjectB
             int idx = 0;
 
             //The random noise seems to be limited to -1,1; so offset and scale appropriately
-            float angStep = 20.0f / (float)TERRAINVWIDTH;
-            float distY = 20.0f / (float)TERRAINVWIDTH;
+            float angStep = 20.0f / TERRAINVWIDTH;
+            float distY = 20.0f / TERRAINVWIDTH;
             float xangle = 0;
             // The outer loop advances xangle, yet idx walks row-major, so the noise is stored
             // transposed relative to the i + j * width layout; only its look matters.
@@ -103,7 +103,7 @@ namespace ProjectB
                 float yangle = 0;
                 for(int j = 0; j < TERRAINVWIDTH; j++)
                 {
-                    float perlin = MathUtil.Perlin((float)xangle, (float)yangle);
+                    float perlin = MathUtil.Perlin(xangle, yangle);
                     m_perlinNoise[idx] = perlin;
                     idx++;
                     yangle += distY;
@@ -120,15 +120,15 @@ namespace ProjectB
             int idx = 0;
 
             //The random noise seems to be limited to -1,1; so offset and scale appropriately
-            float angStep = 20.0f / (float)TERRAINVWIDTH;
-            float distY = 20.0f / (float)TERRAINVWIDTH;
+            float angStep = 20.0f / TERRAINVWIDTH;
+            float distY = 20.0f / TERRAINVWIDTH;
             float xangle = 0;
             for(int i = 0; i < TERRAINVWIDTH; i++)
             {
                 float yangle = 0;
                 for(int j = 0; j < TERRAINVWIDTH; j++)
                 {
-                    float perlin = MathUtil.Perlin((float)xangle, (float)yangle);
+                    float perlin = MathUtil.Perlin(xangle, yangle);
                     m_perlinNoise[idx] = perlin;
                     idx++;
                     yangle += distY;
@@ -157,7 +157,6 @@ namespace ProjectB
             ClearLocks();
 
 
-            MathUtil.SeedChain seed = new MathUtil.SeedChain(1);
             int idx;
 
             for(idx = 0; idx < TERRAINVERTCOUNT; idx++)
@@ -168,8 +167,8 @@ namespace ProjectB
 			}
 
             // Make some mountains
-            float step_x = 1f/(float)TERRAINVWIDTH;
-            float step_y = 1f/(float)TERRAINVHEIGHT;
+            float step_x = 1f/TERRAINVWIDTH;
+            float step_y = 1f/TERRAINVHEIGHT;
             for (int i = 0; i < TERRAINVWIDTH; i++)
             {
                 for (int j = 0; j < TERRAINVHEIGHT; j++)
@@ -469,14 +468,14 @@ namespace ProjectB
 
         public static int GetNearestI(float x)
         {
-            // 320 is TERRAINVWIDTH - 1. Adding 0.5 before truncating rounds to the nearest vertex;
-            // negative offsets truncate toward 0 and then clamp.
-            return MathUtil.Clamp((int)(((x - Terrain.TerrainOffset.X) * Terrain.TerrainSpatialScaleInv.X) + 0.5f), 0, 320);
+            // Adding 0.5 before truncating rounds to the nearest vertex; negative offsets truncate
+            // toward 0 and then clamp.
+            return MathUtil.Clamp((int)(((x - Terrain.TerrainOffset.X) * Terrain.TerrainSpatialScaleInv.X) + 0.5f), 0, TERRAINVWIDTH - 1);
         }
 
         public static int GetNearestJ(float y)
         {
-            return MathUtil.Clamp((int)(((y - Terrain.TerrainOffset.Y) * Terrain.TerrainSpatialScaleInv.Y) + 0.5f), 0, 320);
+            return MathUtil.Clamp((int)(((y - Terrain.TerrainOffset.Y) * Terrain.TerrainSpatialScaleInv.Y) + 0.5f), 0, TERRAINVWIDTH - 1);
         }
 
         public void AlterClosestHeight(float x, float y, float value, float dipBelowHeight)
@@ -534,15 +533,15 @@ namespace ProjectB
                 Vector3 pos;
                 Vector3.CatmullRom(ref prevPos, ref firstPos, ref secondPos, ref nextPos, t, out pos);
 
-                int xInd = MathUtil.Clamp((int)(((pos.X - Terrain.TerrainOffset.X) * Terrain.TerrainSpatialScaleInv.X) + 0.5f), 0, 320);// 320 == TERRAINVWIDTH-1
-                int yInd = MathUtil.Clamp((int)(((pos.Y - Terrain.TerrainOffset.Y) * Terrain.TerrainSpatialScaleInv.Y) + 0.5f), 0, 320);
+                int xInd = MathUtil.Clamp((int)(((pos.X - Terrain.TerrainOffset.X) * Terrain.TerrainSpatialScaleInv.X) + 0.5f), 0, TERRAINVWIDTH - 1);
+                int yInd = MathUtil.Clamp((int)(((pos.Y - Terrain.TerrainOffset.Y) * Terrain.TerrainSpatialScaleInv.Y) + 0.5f), 0, TERRAINVWIDTH - 1);
 
 				// A vertex is written only when the curve sample moves to a new grid cell, so the
 				// small steps of t do not rewrite the same vertex over and over.
-				bool first_assigned = tempIndexI != xInd;
-				bool second_assigned = tempIndexJ != yInd;
+				bool movedI = tempIndexI != xInd;
+				bool movedJ = tempIndexJ != yInd;
 
-				if(first_assigned || second_assigned)
+				if(movedI || movedJ)
                 {
                     float posHeight = pos.Z * TerrainSpatialScaleInv.Z;
                     int qx1 = MathUtil.Clamp(xInd + exJ, 0, TERRAINVWIDTH - 1);
@@ -965,8 +964,7 @@ namespace ProjectB
                                     // untouched.
                                     if(delta > perc)
                                     {
-                                        float h = centerHeight + perc;
-                                        m_heights[index] = h;
+                                        m_heights[index] = centerHeight + perc;
                                         // alterRadius records the last lap that changed anything,
                                         // which gives how far the normal and colour refresh must
                                         // reach.
@@ -974,8 +972,7 @@ namespace ProjectB
                                     }
                                     else if(delta < -perc)
                                     {
-                                        float h = centerHeight - perc;
-                                        m_heights[index] = h;
+                                        m_heights[index] = centerHeight - perc;
                                         alterRadius = stepCount;
                                     }
                                 }
@@ -1006,14 +1003,12 @@ namespace ProjectB
                                     float delta = (height - centerHeight);
                                     if(delta > perc)
                                     {
-                                        float h = centerHeight + perc;
-                                        m_heights[index] = h;
+                                        m_heights[index] = centerHeight + perc;
                                         alterRadius = stepCount;
                                     }
                                     else if(delta < -perc)
                                     {
-                                        float h = centerHeight - perc;
-                                        m_heights[index] = h;
+                                        m_heights[index] = centerHeight - perc;
                                         alterRadius = stepCount;
                                     }
                                 }
@@ -1094,18 +1089,18 @@ namespace ProjectB
                             color.Z = color.Z*(value*value);
                         }
 
-                        int avgInd = MathUtil.Max(0, i - 1);
-                        int avgIInd = MathUtil.Min(TERRAINVWIDTH - 1, i + 1);
-                        int avgJInd = MathUtil.Min(TERRAINVWIDTH - 1, j + 1);
-                        int avgJDInd = MathUtil.Max(0, j - 1);
-                        float avgDeriv = m_heights[avgInd + j * TERRAINVWIDTH] - height;
-                        avgDeriv += m_heights[i + avgJInd * TERRAINVWIDTH] - height;
-                        avgDeriv += m_heights[avgIInd + j * TERRAINVWIDTH] - height;
-                        avgDeriv += m_heights[i + avgJDInd * TERRAINVWIDTH] - height;
-                        avgDeriv += m_heights[avgInd + avgJInd * TERRAINVWIDTH] - height;
-                        avgDeriv += m_heights[avgInd + avgJDInd * TERRAINVWIDTH] - height;
-                        avgDeriv += m_heights[avgIInd + avgJInd * TERRAINVWIDTH] - height;
-                        avgDeriv += m_heights[avgIInd + avgJDInd * TERRAINVWIDTH] - height;
+                        int il = MathUtil.Max(0, i - 1);
+                        int ir = MathUtil.Min(TERRAINVWIDTH - 1, i + 1);
+                        int jl = MathUtil.Min(TERRAINVWIDTH - 1, j + 1);
+                        int jr = MathUtil.Max(0, j - 1);
+                        float avgDeriv = m_heights[il + j * TERRAINVWIDTH] - height;
+                        avgDeriv += m_heights[i + jl * TERRAINVWIDTH] - height;
+                        avgDeriv += m_heights[ir + j * TERRAINVWIDTH] - height;
+                        avgDeriv += m_heights[i + jr * TERRAINVWIDTH] - height;
+                        avgDeriv += m_heights[il + jl * TERRAINVWIDTH] - height;
+                        avgDeriv += m_heights[il + jr * TERRAINVWIDTH] - height;
+                        avgDeriv += m_heights[ir + jl * TERRAINVWIDTH] - height;
+                        avgDeriv += m_heights[ir + jr * TERRAINVWIDTH] - height;
 
 
                         // This averages the eight neighbour differences and normalizes by

@@ -83,9 +83,8 @@ namespace ProjectB
             m_meshesLOD0 = new List<MeshEntity>();
 
             //setup the terrain chunks
-            m_chunkGrid = new TerrainChunk[100];
-            // Chunk (i, j) is stored at i + j * GRIDWIDTH, the same layout GetChunk reads. The
-            // array size of 100 only matches while GRIDWIDTH * GRIDHEIGHT is 100.
+            m_chunkGrid = new TerrainChunk[GRIDWIDTH * GRIDHEIGHT];
+            // Chunk (i, j) is stored at i + j * GRIDWIDTH, the same layout GetChunk reads.
             for(int i = 0; i < GRIDWIDTH; ++i)
             {
                 for(int j = 0; j < GRIDHEIGHT; ++j)
@@ -138,30 +137,29 @@ namespace ProjectB
         /// </summary>
         public void Update(Terrain terrain)
         {
-            // 321 is the row width of the terrain arrays, so this refreshes every chunk in the
-            // grid.
-            Update(terrain, 0, 321, 0, 321);
+            // The whole row width of the terrain arrays, so this refreshes every chunk in the grid.
+            Update(terrain, 0, Terrain.TERRAINVWIDTH, 0, Terrain.TERRAINVWIDTH);
         }
 
         public void Update(Terrain terrain, Vector3 position)
         {
             // Takes the terrain sample nearest the position, then builds a window 16 samples
-            // either side, kept inside 0 to 321. For example, nearestI = 5 gives a window of 0 to
+            // either side, kept inside 0 to TERRAINVWIDTH (321). For example, nearestI = 5 gives a window of 0 to
             // 21.
-            int nearestI = (int)Terrain.GetNearestI(position.X);
-            int nearestJ = (int)Terrain.GetNearestJ(position.Y);
+            int nearestI = Terrain.GetNearestI(position.X);
+            int nearestJ = Terrain.GetNearestJ(position.Y);
 
             var minI = nearestI - CHUNKWIDTHH;
             minI = MathUtil.Max(minI, 0);
 
             var maxI = nearestI + CHUNKWIDTHH;
-            maxI = MathUtil.Min(maxI, 321);
+            maxI = MathUtil.Min(maxI, Terrain.TERRAINVWIDTH);
 
             var minJ = nearestJ - CHUNKWIDTHH;
             minJ = MathUtil.Max(minJ, 0);
 
             var maxJ = nearestJ + CHUNKWIDTHH;
-            maxJ = MathUtil.Min(maxJ, 321);
+            maxJ = MathUtil.Min(maxJ, Terrain.TERRAINVWIDTH);
 
             Update(terrain, minI, maxI, minJ, maxJ);
         }
@@ -200,7 +198,7 @@ namespace ProjectB
                     int maxi = mini + CHUNKVERTWIDTH;
                     int maxj = minj + CHUNKVERTWIDTH;
 
-                    chunk.SetUpdateBounds(mini, minj, maxi, maxj, 321);
+                    chunk.SetUpdateBounds(mini, minj, maxi, maxj, Terrain.TERRAINVWIDTH);
                     // A wait event is taken from the pool before each part runs; the part signals it
                     // when it finishes, and m_events.Wait() below waits on those signals.
                     m_events.NextEventWait(out chunk.PositionUpdateEvent);
@@ -281,8 +279,8 @@ namespace ProjectB
                 {
                     for(int i = m_minI; i < m_maxI; ++i)
                     {
-                        float fi = (float)i - (float)m_minI;
-                        float fj = (float)j - (float)m_minJ;
+                        float fi = i - m_minI;
+                        float fj = j - m_minJ;
                         int terrainIndex = i + (j*m_arrayWidth);
                         this.PositionTemp[meshIndex] = new Vector3(fi, fj, this.HeightData[terrainIndex]);
 
