@@ -328,10 +328,9 @@ namespace ProjectB {
             if (name.Equals(assetData.AssetName))
             {
               //if already loaded, check if file has been changed
-              string fullFilePath = filePath;
               // The first sighting only records this time; later scans reload when the stored time
               // differs.
-              DateTime time = File.GetLastWriteTime(fullFilePath);
+              DateTime time = File.GetLastWriteTime(filePath);
               if (m_assetWriteTime.ContainsKey(assetHan))
               {
                 if (m_assetWriteTime[assetHan].CompareTo(time) != 0)

@@ -122,15 +122,9 @@ namespace ProjectB
         /// </summary>
         public Cue AllocateCue(Handle<string> soundHandle)
         {
-            Cue cue = null;
-
-
             CueHandle newCueHandle = new CueHandle(Game, SoundBank, soundHandle);
             CueList.Add(newCueHandle);
-            cue = newCueHandle.Cue;
-
-
-            return cue;
+            return newCueHandle.Cue;
         }
 
 
