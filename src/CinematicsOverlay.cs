@@ -66,7 +66,7 @@ namespace ProjectB
             m_subtitleDialog = new Dictionary<Handle<string>, List<Subtitle>>(10);
 
             // colors
-            Color blue = new Color(0.1f, 1.0f, 0.1f, 1.0f);
+            Color green = new Color(0.1f, 1.0f, 0.1f, 1.0f);
             Color orange = new Color(1.0f, 0.5f, 0.1f, 1.0f);
             List<Subtitle> subtitle;
 
@@ -74,7 +74,7 @@ namespace ProjectB
             subtitle = new List<Subtitle>(1);
             m_subtitleDialog.Add(new Handle<string>("sleeping"), subtitle);
 
-            subtitle.Add(new Subtitle("Zzzzz", null, 3.0f, blue));
+            subtitle.Add(new Subtitle("Zzzzz", null, 3.0f, green));
             // A duration of 1000 seconds keeps this line on screen effectively indefinitely.
             subtitle.Add(new Subtitle("You made it this far.", null, 1000.0f, orange));
 
@@ -82,32 +82,32 @@ namespace ProjectB
             subtitle = new List<Subtitle>(15);
             m_subtitleDialog.Add(new Handle<string>("intro"), subtitle);
 
-            subtitle.Add(new Subtitle("Huh...", null, 1.0f, blue));
+            subtitle.Add(new Subtitle("Huh...", null, 1.0f, green));
             // Lines are repeated with a second line added, so text appears to build up across two
             // entries.
-            subtitle.Add(new Subtitle("Huh...", "What was that?", 1.0f, blue));
+            subtitle.Add(new Subtitle("Huh...", "What was that?", 1.0f, green));
 
             subtitle.Add(new Subtitle("Over here...", null, 2.0f, orange));
             subtitle.Add(new Subtitle("Over here...", "The bird.", 2.0f, orange));
 
-            subtitle.Add(new Subtitle("Well, I'm a kite!", null, 1.0f, blue));
-            subtitle.Add(new Subtitle("Well, I'm a kite!", "And a bit tired, actually.", 2.0f, blue));
+            subtitle.Add(new Subtitle("Well, I'm a kite!", null, 1.0f, green));
+            subtitle.Add(new Subtitle("Well, I'm a kite!", "And a bit tired, actually.", 2.0f, green));
 
             subtitle.Add(new Subtitle("You're a bit weak.", null, 1.0f, orange));
             subtitle.Add(new Subtitle("You're a bit weak.", "You've gotta clean up these gates.", 2.0f, orange));
 
-            subtitle.Add(new Subtitle("That thing?", null, 1.0f, blue));
-            subtitle.Add(new Subtitle("That thing?", "What do you mean?", 1.0f, blue));
+            subtitle.Add(new Subtitle("That thing?", null, 1.0f, green));
+            subtitle.Add(new Subtitle("That thing?", "What do you mean?", 1.0f, green));
 
             subtitle.Add(new Subtitle("Dirty, dusty, old, tainted.", null, 1.0f, orange));
             subtitle.Add(new Subtitle("Dirty, dusty, old, tainted.", "Haunted...", 0.5f, orange));
 
-            subtitle.Add(new Subtitle("Haunted!", null, 1.0f, blue));
+            subtitle.Add(new Subtitle("Haunted!", null, 1.0f, green));
 
             subtitle.Add(new Subtitle("They need to be purified,", null, 1.5f, orange));
             subtitle.Add(new Subtitle("They need to be purified,", " what else are you going to do?", 1.5f, orange));
 
-            subtitle.Add(new Subtitle("I... I guess.", null, 1.0f, blue));
+            subtitle.Add(new Subtitle("I... I guess.", null, 1.0f, green));
             subtitle.Add(new Subtitle("Don't sweat it.", null, 1.0f, orange));
             subtitle.Add(new Subtitle("Don't sweat it.", "I'll fly with you.", 1.0f, orange));
         }

@@ -59,7 +59,7 @@ namespace ProjectB
         public int EndIndex;
 
         /// <summary>
-        /// The group this emiiter belongs to; needed to keep track/
+        /// The group this emitter belongs to; needed to keep track/
         /// protect for storage.
         /// </summary>
         public int GroupIndex;

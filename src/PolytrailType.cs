@@ -17,7 +17,7 @@ namespace ProjectB
         {
         //Material: a handle that specifies particle texture and lighting model
         public Handle<Material> Material;
-        // Release Life: amount of time a polytrailry lasts.
+        // Release Life: amount of time a particle lasts.
         public float ReleaseLife;
         // Release Count Initial: amount of particles to release at the 
         // time of “turning on” the emitter.
@@ -62,11 +62,11 @@ namespace ProjectB
         public float LifeTimeMin;
         // LifeTime Max: The maximum amount of time a particle will exist.
         public float LifeTimeMax;
-        // Size Min: minimum amount of scaling that the quad used for the polytrailry will be scaled to.
+        // Size Min: minimum amount of scaling that the quad used for the particle will be scaled to.
         public float SizeMin;
-        // Size Max: maximum amount of scaling that the quad used for the polytrailry will be scaled to
+        // Size Max: maximum amount of scaling that the quad used for the particle will be scaled to
         public float SizeMax;
-        // Acceleration: the universal acceleration that a particlery will have
+        // Acceleration: the universal acceleration that a particle will have
         public Vector3    Acceleration;
 
         // Turbulence: introduces random motions on all three axes, whose magnitude is increasingly 
@@ -77,7 +77,7 @@ namespace ProjectB
         // Fade Intensity: controls how fast a particle becomes transparent over its lifetime. 
         // All values after 0.5f give a linear fade.
         public float FadeIntensity;
-        // Grwoth Rate: particles become larger over time if the Grwoth Rate is positive.
+        // Growth Rate: particles become larger over time if the Growth Rate is positive.
         public float GrowthRate;
 
 
@@ -88,10 +88,10 @@ namespace ProjectB
         /// </summary>
         public float RotationMax;
 
-        // Rotation Speed Min: Min rotation rate for each particleticle pc.
+        // Rotation Speed Min: Min rotation rate for each particle.
         public float RotationSpeedMin;
 
-        // Rotation Speed Max: Max rotation rate for each particleticle pc.
+        // Rotation Speed Max: Max rotation rate for each particle.
         public float RotationSpeedMax;
 
 
