@@ -894,12 +894,12 @@ namespace ProjectB
             // Free look uses stick deltas (stick times frame time): full stick turns π radians a second.
             m_panAngle += deltaR.X * MathHelper.Pi;
             float tiltAngle = m_tiltAngle;
-            float zoamMoveMod = 0f;
+            float zoomMoveMod = 0f;
             // While the smooth-zoom stick is held, vertical input moves the camera up and down
             // instead of tilting it.
             if (Game.Controller.Pressed(ButtonZoomSmoothStick))
             {
-                zoamMoveMod += deltaR.Y;
+                zoomMoveMod += deltaR.Y;
             }
             else
             {
@@ -922,7 +922,7 @@ namespace ProjectB
             Vector3 cameraPos = m_lastCamPos;
             cameraPos -= (moveDirection * (analogLDelta.X * m_mapMoveAccel.X));
             cameraPos -= (lookDirection * -(analogLDelta.Y * m_mapMoveAccel.Y));
-            cameraPos.Z += zoamMoveMod;
+            cameraPos.Z += zoomMoveMod;
 
             m_lastCamPos = cameraPos;
             m_camera.Position = cameraPos;

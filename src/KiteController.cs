@@ -193,8 +193,8 @@ namespace ProjectB
                 kite.RotY = Quaternion.Lerp(rotateY, Quaternion.Identity, updateDelta);
                 // Roll accumulates every step rather than being blended, so holding the stick
                 // keeps spinning the kite around Z.
-                float inclinationDegree = -mouseLeft.X * updateDelta * 1.5f;
-                Quaternion rotateZ = Quaternion.CreateFromAxisAngle(Vector3.UnitZ, inclinationDegree * MathHelper.PiOver2);
+                float inclination = -mouseLeft.X * updateDelta * 1.5f;
+                Quaternion rotateZ = Quaternion.CreateFromAxisAngle(Vector3.UnitZ, inclination * MathHelper.PiOver2);
                 kite.RotZ = Quaternion.Multiply(kite.RotZ, rotateZ);
 
                 float magY = mouseLeft.Y;
@@ -233,18 +233,18 @@ namespace ProjectB
                     kite.RotX = Quaternion.Lerp(kite.RotX, rotateX, updateDelta * 1.5f * magY * 2.0f);
                     kite.RotY = Quaternion.Lerp(kite.RotY, Quaternion.Identity, updateDelta * 4.0f);
 
-                    float inclinationDegree = -mouseLeft.X * updateDelta;
+                    float inclination = -mouseLeft.X * updateDelta;
                     if(game.Controller.Pressed(Button.ShoulderL) == true)
                     {
-                        inclinationDegree += updateDelta;
+                        inclination += updateDelta;
                     }
 
                     if(game.Controller.Pressed(Button.ShoulderR) == true)
                     {
-                        inclinationDegree -= updateDelta;
+                        inclination -= updateDelta;
                     }
 
-                    Quaternion rotateZ = Quaternion.CreateFromAxisAngle(Vector3.UnitZ, inclinationDegree * 1.5f * 2.0f);
+                    Quaternion rotateZ = Quaternion.CreateFromAxisAngle(Vector3.UnitZ, inclination * 1.5f * 2.0f);
                     kite.RotZ = Quaternion.Multiply(kite.RotZ, rotateZ);
 
                     Quaternion rotateY = Quaternion.CreateFromAxisAngle(Vector3.UnitY, mouseLeft.X * 1.5f );
@@ -301,14 +301,14 @@ namespace ProjectB
                     // Reel speed scales with current length, with a floor of 0.5. At length 11 the
                     // factor is (11-1)/15 ≈ 0.67, so a full stick over one step changes the length
                     // by 8*(1/60)*0.67 ≈ 0.089.
-                    float exponentedDist = (kite.AnchorDistance - MinAnchorDistance) / MaxAnchorDistance;
+                    float reelFactor = (kite.AnchorDistance - MinAnchorDistance) / MaxAnchorDistance;
 
-                    if (exponentedDist < 0.5f)
+                    if (reelFactor < 0.5f)
                     {
-                        exponentedDist = 0.5f;
+                        reelFactor = 0.5f;
                     }
 
-                    float anchorLen = kite.AnchorDistance + 8.0f * scrAddDist * exponentedDist;
+                    float anchorLen = kite.AnchorDistance + 8.0f * scrAddDist * reelFactor;
 
                     // Reeled length always stays within MinAnchorDistance..MaxAnchorDistance, that
                     // is 1 to 15.
@@ -818,17 +818,17 @@ namespace ProjectB
                 float velY = Vector3.Dot(kite.Velocity, terrainNormal) * 2.0f - 1.0f;
                 if (velY < 0.0f)
                 {
-                    float accelClampHeight = velY * updateDelta;
+                    float speedChange = velY * updateDelta;
 
-                    float storedClampHeight = kite.Velocity.Length();
+                    float speed = kite.Velocity.Length();
                     // The speed is reduced only when it stays above zero after the reduction and
                     // is above 0.001, so the velocity never flips or becomes a zero vector.
-                    if (storedClampHeight > -accelClampHeight && storedClampHeight > 0.001f)
+                    if (speed > -speedChange && speed > 0.001f)
                     {
-                        storedClampHeight += accelClampHeight;
+                        speed += speedChange;
 
                         kite.Velocity.Normalize();
-                        kite.Velocity *= storedClampHeight;
+                        kite.Velocity *= speed;
                     }
                 }
                 kite.Acceleration.Z = 0.1f;

@@ -109,12 +109,12 @@ namespace ProjectB
             // shrinks this bound.
             float magSq = maxDistance * maxDistance;
 
-            bool bEx = excludeIndex >= 0;
+            bool hasExclusion = excludeIndex >= 0;
 
             Vector3 exToP = new Vector3();
             float exToPLenSq = 0.0f;
 
-            if (bEx)
+            if (hasExclusion)
                 {
                 exToP = position - Anchors[excludeIndex].Position;
                 exToPLenSq = exToP.LengthSquared();
@@ -139,7 +139,7 @@ namespace ProjectB
                         // the dot product < 0 means the vectors are pointing 
                         // opposite of one another and possibly the Ex anchor 
                         // might not be on the opposite end of the line segment
-                        if (bEx)
+                        if (hasExclusion)
                             {
                             // recalc exToP, since we may be changing its parts around
                             exToP = position - Anchors[excludeIndex].Position;
