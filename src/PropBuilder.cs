@@ -144,12 +144,12 @@ namespace ProjectB
             m_lastPlaced = null;
         }
 
-        public void IntesnityIncrement()
+        public void IntensityIncrement()
         {
             Intensity = MathUtil.Min(Intensity + IntensityStep, MaxIntensity);
         }
 
-        public void IntesnityDecrement()
+        public void IntensityDecrement()
         {
             Intensity = MathUtil.Max(Intensity - IntensityStep, MinIntensity);
         }

@@ -715,7 +715,7 @@ namespace ProjectB
 
                 // With the stick held, the triggers change intensity. Without it, the triggers
                 // change scale below; the mouse wheel always changes intensity.
-                m_propBuilder.IntesnityIncrement();
+                m_propBuilder.IntensityIncrement();
             }
             
             // fine adjust: down
@@ -724,7 +724,7 @@ namespace ProjectB
             {
                 Game.Controller.VibrateButtonUse();
 
-                m_propBuilder.IntesnityDecrement();
+                m_propBuilder.IntensityDecrement();
             }
 
             // coarse adjust: up
