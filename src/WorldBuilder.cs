@@ -582,8 +582,8 @@ namespace ProjectB
                 lookAt.Z = MathUtil.Lerp(frameTime * 5.0f, m_lastLookAtZ, lookAt.Z);
             }
             
-            MathUtil.Clamp(ref viewportPosition, -1280.0f, 1280.0f, out viewportPosition);
-            viewportPosition.Z = MathUtil.Clamp(viewportPosition.Z, 11.0f, 512.0f + distance);
+            MathUtil.Clamp(ref viewportPosition, -Terrain.TERRAINHWIDTHF, Terrain.TERRAINHWIDTHF, out viewportPosition);
+            viewportPosition.Z = MathUtil.Clamp(viewportPosition.Z, 11.0f, Terrain.MAXHEIGHT + distance);
            
             // Stored so the next frame's look-at easing starts from this value.
             m_lastLookAtZ = lookAt.Z;
