@@ -144,8 +144,8 @@ namespace ProjectB
         public void Update(Terrain terrain, Vector3 position)
         {
             // Takes the terrain sample nearest the position, then builds a window 16 samples
-            // either side, kept inside 0 to TERRAINVWIDTH (321). For example, nearestI = 5 gives a window of 0 to
-            // 21.
+            // either side, kept inside 0 to TERRAINVWIDTH (321). For example, nearestI = 5 gives a
+            // window of 0 to 21.
             int nearestI = Terrain.GetNearestI(position.X);
             int nearestJ = Terrain.GetNearestJ(position.Y);
 
