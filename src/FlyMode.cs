@@ -18,7 +18,6 @@ namespace ProjectB
         private const float SunScale2 = 1250f;
         private const float MinZoom = 1f;
         private const float MaxZoom = 3f;
-        private const float MinCameraHeight = 0.2f;
         /// <summary>
         /// Field of view limits in degrees, passed to Camera.SetFOV. The third-person camera blends
         /// between them with fovIntensity.
@@ -39,8 +38,6 @@ namespace ProjectB
         private const float FIRSTPERSONMINPAN = -45f / 57.29578f;
         private const float FIRSTPERSONMAXPAN = +45f / 57.29578f;
         private const Button ButtonSwitchView = Button.PadU;
-
-        private const float ThrustRate = 0.1f;
 
         enum PlayMode
         {

@@ -57,8 +57,6 @@ namespace ProjectB
 
         private const int BadgeRowCount = 5;
 
-        private const float BadgeIconSize = 0.1f;
-
         private readonly Vector2 BadgeIconScale = new Vector2(0.05625f, 0.1f);
         
         /// <summary>
